@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Drawing.Drawing2D;
 using System.Linq.Expressions;
 using SMath.Manager;
+using WriterManager.Glyphs;
 
 namespace WriterManager
 {

@@ -42,6 +42,39 @@ namespace WriterManager
 		
 		// Fator de correção de largura para ajuste de fontes ao estilo do SMath
 		public int WidthCorrection { get; private set; }
+
+        // Sobrelinha, que a fonte GDI+ não tem
+        public bool Overline { get; private set; }
+
+        // Distância entre o topo do texto e a sobrelinha
+        public int OverlineLocation { get; private set; }
+
+        // Grossura da sobrelinha
+        public int OverlineTickness { get; private set; }
+
+        public string FamilyName { get { return Font.FontFamily.Name; } }
+        public float SizeInPoints { get { return Font.SizeInPoints; } }
+        public bool Bold { get { return Font.Bold; } }
+        public bool Italic { get { return Font.Italic; } }
+        public bool Underline { get { return Font.Underline; } }
+        public bool Strikeout { get { return Font.Strikeout; } }
+        public Font DrawingFont { get { return Font; } }
+
+        // Altura de uma linha de texto desta fonte
+        public int FontHeight { get { return Font.Height; } }
+
+        public Features Style
+        {
+            get
+            {
+                Features style = Overline ? Features.Overline : Features.None;
+                if (Bold) style |= Features.Bold;
+                if (Italic) style |= Features.Italic;
+                if (Underline) style |= Features.Underline;
+                if (Strikeout) style |= Features.Strikethrough;
+                return style;
+            }
+        }
 		
 		/// <summary>
 		/// This constructor is used only by Clone, which sets every property itself without
@@ -67,19 +100,42 @@ namespace WriterManager
 		/// <param name="familyName">Nome da família</param>
 		/// <param name="emSizeInPoints">Tamanho da fonte em pontos</param>
 		/// <param name="styleType">Estilo da fonte</param>
-		public FontMetrics(string familyName, float emSizeInPoints, StyleType styleType)
+		/// <param name="calculateMetrics">Mede a fonte já, ou só em <see cref="CalculateMetrics"/></param>
+		public FontMetrics(string familyName, float emSizeInPoints, Features styleType, bool calculateMetrics)
 		{
             FontStyle fs = FontStyle.Regular;
-            // Each StyleType flag maps to its matching FontStyle flag. Any other flags are
-            // dropped.
-            if ((styleType & StyleType.Bold) == StyleType.Bold) fs |= FontStyle.Bold;
-            if ((styleType & StyleType.Italic) == StyleType.Italic) fs |= FontStyle.Italic;
-            if ((styleType & StyleType.Underline) == StyleType.Underline) fs |= FontStyle.Underline;
-            if ((styleType & StyleType.Strikethrough) == StyleType.Strikethrough) fs |= FontStyle.Strikeout;
+            // Each style flag maps to its matching FontStyle flag. Overline has none in GDI+ and is
+            // kept beside the font.
+            if ((styleType & Features.Bold) == Features.Bold) fs |= FontStyle.Bold;
+            if ((styleType & Features.Italic) == Features.Italic) fs |= FontStyle.Italic;
+            if ((styleType & Features.Underline) == Features.Underline) fs |= FontStyle.Underline;
+            if ((styleType & Features.Strikethrough) == Features.Strikethrough) fs |= FontStyle.Strikeout;
 
             Font = new Font(familyName, emSizeInPoints, fs);
-            GetFontMetrics();
+            Overline = (styleType & Features.Overline) == Features.Overline;
+            if (calculateMetrics) GetFontMetrics();
 		}
+
+        /// <summary>
+        /// Mede a fonte de uma instância criada sem métricas
+        /// </summary>
+        public void CalculateMetrics()
+        {
+            GetFontMetrics();
+        }
+
+        /// <summary>
+        /// Mede o texto como é desenhado, com as bordas esquerda e direita, na altura da fonte
+        /// </summary>
+        public Size MeasurePreciseStringSize(Graphics g, string text)
+        {
+            using (var format = (StringFormat)StringFormat.GenericTypographic.Clone())
+            {
+                format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
+                SizeF size = g.MeasureString(text, Font, PointF.Empty, format);
+                return new Size((int)Math.Ceiling(size.Width), FontHeight);
+            }
+        }
 
         /// <summary>
         /// Obtém as métricas a partir da fonte fornecida pelo campo <see cref="Font"/>
@@ -156,6 +212,10 @@ namespace WriterManager
                 UnderlineTickness = underlineThickness;
                 StrikeoutLocation = firstStrikeout + (strikeoutThickness / 2);
                 StrikeoutTickness = strikeoutThickness;
+                // A sobrelinha fica acima do risco no meio, tão longe dele quanto o sublinhado
+                // fica abaixo
+                OverlineLocation = Math.Max(0, 2 * StrikeoutLocation - UnderlineLocation);
+                OverlineTickness = underlineThickness;
             }
 
             // Correção de largura devido a diferença de métricas entre a fonte usada e a fonte
@@ -184,7 +244,10 @@ namespace WriterManager
                 UnderlineTickness = UnderlineTickness,
                 StrikeoutLocation = StrikeoutLocation,
                 StrikeoutTickness = StrikeoutTickness,
-                WidthCorrection = WidthCorrection
+                WidthCorrection = WidthCorrection,
+                Overline = Overline,
+                OverlineLocation = OverlineLocation,
+                OverlineTickness = OverlineTickness
 			};
 		}
 		#endregion

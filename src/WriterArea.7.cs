@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SMath.Controls;
 using SMath.Drawing;
-using SMath.Drawing.Object;
 using SMath.Manager;
 
 using WriterManager.Dialogs;

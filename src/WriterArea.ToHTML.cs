@@ -488,17 +488,17 @@ namespace WriterManager
             var mathRegion = ((MathGlyph)glyph).MathRegion;
 
             var mathStyle = new System.Text.StringBuilder();
-            if ((mathRegion.Font.Style & FontStyle.Italic) == FontStyle.Italic)
+            if (((FontStyle)mathRegion.Font.Style & FontStyle.Italic) == FontStyle.Italic)
               mathStyle.Append(" font-style: italic;");
-            if ((mathRegion.Font.Style & FontStyle.Bold) == FontStyle.Bold)
+            if (((FontStyle)mathRegion.Font.Style & FontStyle.Bold) == FontStyle.Bold)
               mathStyle.Append(" font-weight: bold;");
-            if ((mathRegion.Font.Style & FontStyle.Underline) == FontStyle.Underline ||
-                (mathRegion.Font.Style & FontStyle.Strikeout) == FontStyle.Strikeout)
+            if (((FontStyle)mathRegion.Font.Style & FontStyle.Underline) == FontStyle.Underline ||
+                ((FontStyle)mathRegion.Font.Style & FontStyle.Strikeout) == FontStyle.Strikeout)
             {
               mathStyle.Append(" text-decoration:");
-              if ((mathRegion.Font.Style & FontStyle.Underline) == FontStyle.Underline)
+              if (((FontStyle)mathRegion.Font.Style & FontStyle.Underline) == FontStyle.Underline)
                 mathStyle.Append(" underline");
-              if ((mathRegion.Font.Style & FontStyle.Strikeout) == FontStyle.Strikeout)
+              if (((FontStyle)mathRegion.Font.Style & FontStyle.Strikeout) == FontStyle.Strikeout)
                 mathStyle.Append(" line-through");
               mathStyle.Append(";");
             }

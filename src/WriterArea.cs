@@ -9,7 +9,6 @@ using SMath.Controls;
 using SMath.Manager;
 using WriterManager.Tools;
 using WriterManager.TextLogic;
-using WriterManager.TextLogic.Spellcheck;
 
 namespace WriterManager {
 	public partial class WriterArea : IDisposable {

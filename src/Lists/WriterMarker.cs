@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using SMath.Controls.Manual;
 using SMath.Manager;
 
 namespace WriterManager.Lists

@@ -1,9 +1,9 @@
-namespace WriterManager
+namespace WriterManager.Glyphs
 {
 	/// <summary>
 	/// Identifica o tipo do glifo
 	/// </summary>
-	public enum GlyphType
+	public enum TextType
 	{
 		// Caractere
 		Characters = 0,
@@ -24,6 +24,16 @@ namespace WriterManager
 		Math,
 
 		// Campo
-		Field
+		Field,
+
+		// Fim do texto ("[-]")
+		Terminator,
+
+		// Caractere sem tipo conhecido
+		Unknown,
+
+		// Nomes antigos de Characters
+		Text = Characters,
+		Normal = Characters
 	}
 }

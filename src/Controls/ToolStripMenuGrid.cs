@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace WriterManager.Controls
+{
+	/// <summary>
+	/// A drop-down grid of cells.
+	/// </summary>
+	public class ToolStripMenuGrid : ToolStripDropDown
+	{
+	}
+}
