@@ -255,11 +255,6 @@ namespace WriterManager
 				(SelectionLength == 1 && Glyphs[SelectionStart] is MathGlyph);
 		}
 
-		internal void MathEdit()
-		{
-			throw new NotImplementedException("Formulas inside the text, and MathML");
-		}
-
 		/// <summary>
 		/// Leaves the formula being edited, if any: it loses focus and the caret goes after it.
 		/// </summary>
@@ -279,85 +274,6 @@ namespace WriterManager
 		{
 			int index = SelectionLength > 0 ? SelectionStart : Caret.Index;
 			return Glyphs[index].LinkIndex > -1 || (index > 0 && SelectionLength == 0 && Glyphs[index - 1].LinkIndex > -1);
-		}
-
-		internal void HyperlinkDialog()
-		{
-			throw new NotImplementedException("Fields and hyperlinks");
-		}
-
-		internal void ProcessHyperlink()
-		{
-			throw new NotImplementedException("Fields and hyperlinks");
-		}
-
-		internal void FieldDialog()
-		{
-			throw new NotImplementedException("Fields and hyperlinks");
-		}
-
-		internal void UpdateSelectedField()
-		{
-			throw new NotImplementedException("Fields and hyperlinks");
-		}
-
-		internal void FieldToGlyphs()
-		{
-			throw new NotImplementedException("Fields and hyperlinks");
-		}
-
-		#endregion
-
-		#region Lists
-
-		internal bool ListExistsInSelection()
-		{
-			int first = GetParagraphIndex(SelectionLength > 0 ? SelectionStart : Caret.Index);
-			int last = GetParagraphIndex(SelectionLength > 0 ? SelectionEnd : Caret.Index);
-			for (int i = first; i <= last; i++)
-				if (Paragraphs[i].ListAttributes != null)
-					return true;
-			return false;
-		}
-
-		internal void ToggleList<T>(T style, bool wholeParagraphs) where T : ListMarkerStyle
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		private void ListSync(int paragraphIndex, bool branchOnly)
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		private void ListBranchSync(int paragraphIndex)
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		private void ListStyleSync(ListNode parent, ListMarkerStyle style)
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		private void GetListBranchBounds(int paragraphIndex, out int first, out int last)
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		private void ShiftBaseListStyle(ListNode node)
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		internal void ListEdit<T>() where T : ListMarkerStyle
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
-		}
-
-		internal void ListIndexEdit()
-		{
-			throw new NotImplementedException("Lists: ordered and unordered lists, their dialogs, and their storage");
 		}
 
 		#endregion
