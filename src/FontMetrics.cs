@@ -52,7 +52,8 @@ namespace WriterManager
         // Grossura da sobrelinha
         public int OverlineTickness { get; private set; }
 
-        public string FamilyName { get { return Font.FontFamily.Name; } }
+        // O nome pedido, mesmo quando o sistema desenha com uma fonte substituta
+        public string FamilyName { get { return Font.OriginalFontName ?? Font.FontFamily.Name; } }
         public float SizeInPoints { get { return Font.SizeInPoints; } }
         public bool Bold { get { return Font.Bold; } }
         public bool Italic { get { return Font.Italic; } }
