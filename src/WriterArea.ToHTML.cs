@@ -52,7 +52,11 @@ namespace WriterManager
       {
         // The following two lines cause paragraph breaks to be output as breaks in source, not just in rendering:
         if (this.SerializationContext.Multiline)
+        {
           sb.AppendLine();
+          // Each paragraph line is indented by the offset plus one step per open element.
+          sb.Append(' ', this.SerializationContext.IndentOffset + this.SerializationContext.IndentSpaces * (tags.Count + 1));
+        }
 
         // Clamps the requested range to this paragraph, so the first and last paragraphs may be
         // only partly exported.
@@ -607,6 +611,11 @@ namespace WriterManager
         lastGlyph = prevGlyph.Clone();
       }
 
+      if (this.SerializationContext.Multiline)
+      {
+        sb.AppendLine();
+        sb.Append(' ', this.SerializationContext.IndentOffset);
+      }
       sb.AppendFormat("</span>");
 
       return sb.ToString();

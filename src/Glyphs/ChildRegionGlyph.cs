@@ -88,7 +88,6 @@ namespace WriterManager.Glyphs
         /// </summary>
         public Size GetSize(RegionBase parent)
         {
-            string childID = string.Empty;
             float middleLine = 5;
 
             // размеры ребенка
@@ -97,15 +96,10 @@ namespace WriterManager.Glyphs
             // ищем ссылку в дочерних областях хоста. В случае неудачи, задаются значения 9х9 и размер не обновляется
             if (parent.Children.TryResolveRef(this.ChildCode, ref size, ref middleLine))
             {
-                // ChildID is set to the empty local on both paths, so after this call ChildID is
-                // always empty.
-                this.ChildID = childID;
                 this.Width = size.Width;
                 this.Height = size.Height;
                 this.MiddleLine = middleLine;
             }
-            else
-                this.ChildID = childID;
             return size;
         }
 
