@@ -125,6 +125,13 @@ namespace WriterManager.Tests
                 Assert.True(target.Paste(new ClipboardManager()));
                 Assert.Equal("bold", target.PlainText);
                 Assert.DoesNotContain("strong", target.ToHTML(false));
+
+                target.Focused = true;
+                MenuButton special = target.GetContextMenuItems(new MenuContext()).Single(b => b.Text == "Paste Special...");
+                special.Children.Single(b => b.Text == "Formatted text").Click(new MenuContext());
+                special.Children.Single(b => b.Text == "Plain text").Click(new MenuContext());
+                Assert.Equal("boldboldbold", target.PlainText);
+                Assert.Contains(">bold<strong>bold", target.ToHTML(false));
             });
         }
 
