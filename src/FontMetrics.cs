@@ -212,9 +212,9 @@ namespace WriterManager
                 UnderlineTickness = underlineThickness;
                 StrikeoutLocation = firstStrikeout + (strikeoutThickness / 2);
                 StrikeoutTickness = strikeoutThickness;
-                // A sobrelinha fica acima do risco no meio, tão longe dele quanto o sublinhado
-                // fica abaixo
-                OverlineLocation = Math.Max(0, 2 * StrikeoutLocation - UnderlineLocation);
+                // The overline lies along the top of the cell, above capitals and accents, as
+                // thick as the underline
+                OverlineLocation = underlineThickness / 2;
                 OverlineTickness = underlineThickness;
             }
 
