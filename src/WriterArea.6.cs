@@ -683,6 +683,13 @@ namespace WriterManager
                                     {
                                         value = TermsConverter.DecodeText(value, Parent.CurrentMetaContext);
                                     }
+                                    // Tested before the auto-converter: its timer was just
+                                    // started, so the branch after it would never be reached.
+                                    else if (GreekTransliteration && value.Length == 1 &&
+                                             Transliterator.GreekTransliteration.ContainsKey(value[0])) //Greek chars as Latin chars if requested
+                                    {
+                                        value = Transliterator.GreekTransliteration[value[0]].ToString();
+                                    }
                                     else if (this.KeyboardInput.Enabled)
                                     {
                                         //AutoConverter
@@ -699,11 +706,6 @@ namespace WriterManager
                                                 break;
                                             }
                                         }
-                                    }
-                                    else if (GreekTransliteration && value.Length == 1 &&
-                                             Transliterator.GreekTransliteration.ContainsKey(value[0])) //Greek chars as Latin chars if requested
-                                    {
-                                        value = Transliterator.GreekTransliteration[value[0]].ToString();
                                     }
                                     
                                     InsertPlainText(value);
