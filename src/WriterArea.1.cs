@@ -150,11 +150,6 @@ namespace WriterManager
 		internal int SpellCheckPlaceholder { get; set; }
 		public FieldDictionary FieldDictionary { get; set; }
 
-		private void InitFieldDictionaryInternal()
-		{
-			FieldDictionary = new FieldDictionary();
-		}
-
 		internal bool IsFieldSelected()
 		{
 			return ObjectFocused > -1 && ObjectFocused < Glyphs.Count && Glyphs[ObjectFocused] is FieldGlyph;

@@ -607,7 +607,7 @@ namespace WriterManager
 					// Get hyperlink
 					if (tagAttributes.ContainsKey("href"))
 					{
-						String link = tagAttributes["href"];
+						String link = HttpUtility.HtmlDecode(tagAttributes["href"]);
 						// Links are stored once in Hyperlinks. Glyphs refer to them by index, so
 						// the same address shared by several anchors is added only once.
 						int index = Hyperlinks.IndexOf(link);

@@ -159,12 +159,12 @@ namespace WriterManager
                 // holds tags to open, so it is filled from the current glyph's state.
                 if (Glyphs[n].LinkIndex != prevGlyph.LinkIndex) {
                     if (prevGlyph.LinkIndex != -1) {
-                        string linkEnd = string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", Hyperlinks[prevGlyph.LinkIndex]);
+                        string linkEnd = string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", HttpUtility.HtmlAttributeEncode(Hyperlinks[prevGlyph.LinkIndex]));
                         stags.Add(linkEnd);
                     }
 
                     if (Glyphs[n].LinkIndex != -1) {
-                        string linkStart = string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", Hyperlinks[Glyphs[n].LinkIndex]);
+                        string linkStart = string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", HttpUtility.HtmlAttributeEncode(Hyperlinks[Glyphs[n].LinkIndex]));
                         etags.Add(linkStart);
                     }
                 }
