@@ -50,6 +50,8 @@ namespace WriterManager {
 					currentLanguage = value;
 					InitSpellCheck();
 					UpdateSpellCheck();
+					// A language without a dictionary hides the waves, one with a dictionary shows them again.
+					ShowSpellCheckWaves = Focused && WriterEnvironment.UseSpellCheck && !DisableSpellCheck && IsSpellCheckAvailable();
 					OnCanvasChanged(new WriterAreaEventArgs("Language"));
 				}
 			}

@@ -245,7 +245,7 @@ namespace WriterManager
 		/// Each folder of the dictionaries folder is a language named by the host's abbreviation,
 		/// holding one .aff/.dic pair, and optionally a MyThes th_*.dat thesaurus.
 		/// </summary>
-		static void InitSpellDirectory()
+		internal static void InitSpellDirectory()
 		{
 			HunsLanguages.Clear();
 			ThesLanguages.Clear();

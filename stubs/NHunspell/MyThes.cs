@@ -7,7 +7,7 @@ using System.Text;
 
 namespace NHunspell
 {
-    /// <summary>One meaning of a word: its description (e.g. "(noun)") and its synonyms.</summary>
+    /// <summary>One meaning of a word: its description (e.g. "(adj) fast") and its synonyms.</summary>
     public class ThesMeaning
     {
         public ThesMeaning(string description, List<string> synonyms)
@@ -63,7 +63,8 @@ namespace NHunspell
                     {
                         if (parts[k].Length > 0) synonyms.Add(parts[k]);
                     }
-                    meanings.Add(new ThesMeaning(parts[0], synonyms));
+                    // As in MyThes, a meaning is described by its part of speech and first synonym.
+                    meanings.Add(new ThesMeaning(synonyms.Count > 0 ? parts[0] + " " + synonyms[0] : parts[0], synonyms));
                 }
                 if (!entries.ContainsKey(word)) entries[word] = meanings;
             }
