@@ -271,11 +271,6 @@ namespace WriterManager
 			}
 		}
 
-		public static void ShowToolbar(WriterArea area)
-		{
-			throw new NotImplementedException("The toolbar");
-		}
-
 		public static void LogInfo(string message)
 		{
 			System.Diagnostics.Debug.WriteLine(message);
