@@ -244,32 +244,6 @@ namespace WriterManager
 
 		#region Math and hyperlinks
 
-		internal bool IsMathFocusedAndActive()
-		{
-			return ObjectFocused > -1 && ObjectFocused < Glyphs.Count && ObjectActive == ObjectFocused && Glyphs[ObjectFocused] is MathGlyph;
-		}
-
-		internal bool IsMathSelectedOrFocused()
-		{
-			return (ObjectFocused > -1 && ObjectFocused < Glyphs.Count && Glyphs[ObjectFocused] is MathGlyph) ||
-				(SelectionLength == 1 && Glyphs[SelectionStart] is MathGlyph);
-		}
-
-		/// <summary>
-		/// Leaves the formula being edited, if any: it loses focus and the caret goes after it.
-		/// </summary>
-		internal void MathEditExit()
-		{
-			if (ObjectActive > -1 && ObjectActive < Glyphs.Count && Glyphs[ObjectActive] is MathGlyph)
-			{
-				((MathGlyph)Glyphs[ObjectActive]).MathRegion.Focused = false;
-				Caret.Index = ObjectActive + 1;
-				Caret.Line = Glyphs[Caret.Index].Line;
-				Caret.Hide = false;
-			}
-			ObjectActive = -1;
-		}
-
 		internal bool IsLinkSelected()
 		{
 			int index = SelectionLength > 0 ? SelectionStart : Caret.Index;
