@@ -242,7 +242,9 @@ namespace WriterManager.Tests
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form form in Application.OpenForms) { reported = true; form.Close(); break; }
+                    // Only a window of this thread is the report; other tests' windows live elsewhere.
+                    foreach (Form form in Application.OpenForms)
+                        if (!form.InvokeRequired) { reported = true; form.Close(); break; }
                 };
                 timer.Start();
                 TestPerformances.TestSerialization(new SessionProfile());
