@@ -681,8 +681,9 @@ namespace WriterManager
                 }
                 else if (e.KeyData == KeyboardCommands.CopyFormat.InputKeys)
                 {
-                    // Only sets a flag. The copied format is applied on the next click on a list
-                    // marker, in OnMouseDown.
+                    // Only sets a flag. The copied format is applied to the next selection made
+                    // with the mouse (OnMouseUp), or on the next click on a list marker
+                    // (OnMouseDown).
                     CopyFormat = true;
                 }
                 else if (e.KeyData == KeyboardCommands.HyperlinkEdit.InputKeys)
