@@ -50,19 +50,23 @@ namespace WriterManager
 		private bool focused;
 
 		/// <summary>
-		/// The caret blinks, and the spell-check waves show, only while the area has focus.
+		/// The caret blinks, and the spell-check waves show, only while the area has focus. Text
+		/// is spell checked only while focused, so gaining focus checks it all.
 		/// </summary>
 		public bool Focused
 		{
 			get { return focused; }
 			set
 			{
+				bool gained = value && !focused;
 				focused = value;
 				if (focused)
 					Caret.Blink.Start();
 				else
 					Caret.Blink.Stop();
 				ShowSpellCheckWaves = focused && WriterEnvironment.UseSpellCheck && !DisableSpellCheck && IsSpellCheckAvailable();
+				if (gained)
+					UpdateSpellCheck();
 			}
 		}
 

@@ -21,6 +21,7 @@ namespace WriterManager
 		{
 			Area = new WriterArea(sessionProfile);
 			Area.Parent = this;
+			Area.CurrentLanguage = sessionProfile.CurrentLanguage.Abbr;
 			Area.CanvasChanged += (sender, e) => Invalidate();
 			Area.SizeChanged += (sender, e) => Size = Area.Size;
 			Area.TextChanged += (sender, e) => Size = Area.Size;
