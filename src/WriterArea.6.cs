@@ -387,7 +387,7 @@ namespace WriterManager
                         }
                         else
                         {
-                            if ((Control.ModifierKeys == Keys.Shift) && (value.Equals("\r") || value.Equals("ENTER")))
+                            if (value.Equals("\r") || value.Equals("ENTER"))
                             {
                                 if (Multiline)
                                 {

@@ -156,10 +156,7 @@ namespace Host
                 case Keys.End: return "END";
                 case Keys.Delete: return "DELETE";
                 case Keys.Back: return "\b";
-                // The area runs its paragraph rules (auto-line, ending a list) for Enter with Shift
-                // held; a plain Enter gives a plain paragraph break.
-                case Keys.Enter: return "\r";
-                case Keys.Shift | Keys.Enter: return "ENTER";
+                case Keys.Enter: case Keys.Shift | Keys.Enter: return "ENTER";
                 case Keys.Tab: return "TAB";
                 case Keys.Control | Keys.A: return "SELECTALL";
                 default: return null;

@@ -91,20 +91,10 @@ namespace SMath.Controls
             MiddleLine = TextTop + textSize.Height / 2f;
         }
 
-        /// <summary>Draws the region with its top-left at the clip rectangle's origin, in the canvas' own coordinates (the transform in effect is set aside).</summary>
+        /// <summary>Draws the region with its top-left at the clip rectangle's origin, in the graphics as the caller gives it.</summary>
         public override void OnPaint(PaintEventOptions e)
         {
-            var g = e.Graphics.Unwrap<System.Drawing.Graphics>();
-            var state = g.Save();
-            try
-            {
-                g.ResetTransform();
-                Draw(g, e.ClipRectangle.X, e.ClipRectangle.Y, Focused);
-            }
-            finally
-            {
-                g.Restore(state);
-            }
+            Draw(e.Graphics.Unwrap<System.Drawing.Graphics>(), e.ClipRectangle.X, e.ClipRectangle.Y, Focused);
         }
 
         /// <summary>The region drawn on a bitmap of its Size.</summary>

@@ -60,7 +60,7 @@ namespace WriterManager.Tests
         [InlineData("abc", "\b", Keys.None, "ab", 2)]
         [InlineData("abc", "LEFT|LEFT|DELETE", Keys.None, "ac", 1)]
         [InlineData("abc", "LEFT|RIGHT|x", Keys.None, "abcx", 4)]
-        [InlineData("abcd", "LEFT|LEFT|ENTER", Keys.Shift, "ab\ncd", 3)]
+        [InlineData("abcd", "LEFT|LEFT|ENTER", Keys.None, "ab\ncd", 3)]
         [InlineData("ab", "LEFT|TAB", Keys.None, "a\tb", 2)]
         [InlineData("abc", "SLEFT|SLEFT|x", Keys.None, "ax", 2)]
         [InlineData("abc", "HOME|SRIGHT|SRIGHT|\b", Keys.None, "c", 0)]
@@ -146,7 +146,7 @@ namespace WriterManager.Tests
         public void LineCodeAndEnterBecomeASeparator(string commands, string expected, BorderStyles style)
         {
             var area = NewArea();
-            Send(area, commands, Keys.Shift);
+            Send(area, commands);
             Assert.Equal(expected, area.PlainText);
             Assert.Equal(style, area.Paragraphs[0].SeparatorStyle);
         }
