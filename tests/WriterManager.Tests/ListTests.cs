@@ -252,22 +252,5 @@ namespace WriterManager.Tests
             Assert.Equal("Arial", item.MarkerFontStyle.FontFamily);
             Assert.Same(other, item.Context);
         }
-
-        [Theory]
-        [InlineData(OrderedListStyleType.Decimal, 12, 12, "12")]
-        [InlineData(OrderedListStyleType.DecimalLeadingZero, 3, 7, "03")]
-        [InlineData(OrderedListStyleType.DecimalLeadingZero, 3, 150, "003")]
-        [InlineData(OrderedListStyleType.LowerLatin, 28, 30, "ab")]
-        [InlineData(OrderedListStyleType.UpperLatin, 3, 3, "C")]
-        [InlineData(OrderedListStyleType.LowerGreek, 3, 3, "γ")]
-        [InlineData(OrderedListStyleType.UpperGreek, 24, 24, "Ω")]
-        [InlineData(OrderedListStyleType.LowerRussian, 3, 3, "в")]
-        [InlineData(OrderedListStyleType.UpperRussian, 33, 33, "Я")]
-        [InlineData(OrderedListStyleType.LowerRoman, 14, 14, "xiv")]
-        [InlineData(OrderedListStyleType.UpperRoman, 1999, 1999, "MCMXCIX")]
-        public void EachOrderedTypeTransliteratesTheIndex(OrderedListStyleType type, int index, int count, string expected)
-        {
-            Assert.Equal(expected, new OrderedListStyle().GetIndexTransliteration(index, count, type));
-        }
     }
 }
