@@ -23,28 +23,12 @@ namespace WriterManager.Dialogs
 		public FormField(WriterArea area)
 		{
 			this.area = area;
-			Text = "Field";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			AutoSize = true;
-			AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-			var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
-			table.Controls.AddRange(new Control[] {
+			DialogLayout.Build(this, "Field", OkButton,
 				new Label { Text = "Category", AutoSize = true }, CategoryBox,
 				new Label { Text = "Type", AutoSize = true }, TypeBox,
 				new Label { Text = "Format", AutoSize = true }, FormatBox,
 				new Label { Text = "Value", AutoSize = true }, PreviewLabel,
-				new Label(), AutoUpdateBox });
-			var buttons = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
-			buttons.Controls.AddRange(new Control[] { cancel, OkButton });
-			table.Controls.Add(buttons);
-			table.SetColumnSpan(buttons, 2);
-			Controls.Add(table);
-			AcceptButton = OkButton;
-			CancelButton = cancel;
+				new Label(), AutoUpdateBox);
 
 			CategoryBox.SelectedIndexChanged += (s, e) => FillTypes();
 			TypeBox.SelectedIndexChanged += (s, e) => FillFormats();

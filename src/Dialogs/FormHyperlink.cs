@@ -15,25 +15,9 @@ namespace WriterManager.Dialogs
 
 		public FormHyperlink(WriterArea area)
 		{
-			Text = "Hyperlink";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			AutoSize = true;
-			AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-			var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
-			table.Controls.AddRange(new Control[] {
+			DialogLayout.Build(this, "Hyperlink", OkButton,
 				new Label { Text = "Text", AutoSize = true }, LinkTextBox,
-				new Label { Text = "Address", AutoSize = true }, AddressBox });
-			var buttons = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
-			buttons.Controls.AddRange(new Control[] { cancel, OkButton });
-			table.Controls.Add(buttons);
-			table.SetColumnSpan(buttons, 2);
-			Controls.Add(table);
-			AcceptButton = OkButton;
-			CancelButton = cancel;
+				new Label { Text = "Address", AutoSize = true }, AddressBox);
 
 			string address;
 			LinkTextBox.Text = area.SelectLink(out address);

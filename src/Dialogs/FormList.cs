@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -34,37 +35,23 @@ namespace WriterManager.Dialogs
 			this.style = style;
 			OrderedListStyle ordered = style as OrderedListStyle;
 			UnorderedListStyle unordered = style as UnorderedListStyle;
-			Text = ordered != null ? "Ordered list" : "Unordered list";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			AutoSize = true;
-			AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-			var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
-			table.Controls.AddRange(new Control[] { new Label { Text = "Type", AutoSize = true }, TypeBox });
+			var cells = new List<Control>();
+			cells.AddRange(new Control[] { new Label { Text = "Type", AutoSize = true }, TypeBox });
 			if (ordered != null)
-				table.Controls.AddRange(new Control[] {
+				cells.AddRange(new Control[] {
 					new Label { Text = "Prefix", AutoSize = true }, PrefixBox,
 					new Label { Text = "Separator", AutoSize = true }, SeparatorBox,
 					new Label { Text = "Suffix", AutoSize = true }, SuffixBox,
 					new Label { Text = "Count", AutoSize = true }, CountBox,
 					new Label { Text = "Digits (0: automatic)", AutoSize = true }, DigitsBox });
 			else
-				table.Controls.AddRange(new Control[] { new Label { Text = "Symbol", AutoSize = true }, SymbolBox });
+				cells.AddRange(new Control[] { new Label { Text = "Symbol", AutoSize = true }, SymbolBox });
 			var fontStyles = new FlowLayoutPanel { AutoSize = true };
 			fontStyles.Controls.AddRange(new Control[] { SizeBox, BoldBox, ItalicBox });
-			table.Controls.AddRange(new Control[] {
+			cells.AddRange(new Control[] {
 				new Label { Text = "Marker font", AutoSize = true }, FontBox,
 				new Label { Text = "Size", AutoSize = true }, fontStyles });
-			var buttons = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
-			buttons.Controls.AddRange(new Control[] { cancel, OkButton });
-			table.Controls.Add(buttons);
-			table.SetColumnSpan(buttons, 2);
-			Controls.Add(table);
-			AcceptButton = OkButton;
-			CancelButton = cancel;
+			DialogLayout.Build(this, ordered != null ? "Ordered list" : "Unordered list", OkButton, cells.ToArray());
 
 			Style font = style.MarkerFontStyle;
 			FontBox.Items.AddRange(FontFamily.Families.Select(f => f.Name).Union(new[] { font.FontFamily }).OrderBy(n => n).ToArray());

@@ -20,25 +20,9 @@ namespace WriterManager.Dialogs
 			this.area = area;
 			this.node = node;
 			OrderedListStyle style = (OrderedListStyle)node.Style;
-			Text = branch ? "List start index" : "List item index";
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			MaximizeBox = MinimizeBox = ShowInTaskbar = false;
-			StartPosition = FormStartPosition.CenterParent;
-			AutoSize = true;
-			AutoSizeMode = AutoSizeMode.GrowAndShrink;
-
-			var cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel };
-			var table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Padding = new Padding(8) };
-			table.Controls.AddRange(new Control[] {
+			DialogLayout.Build(this, branch ? "List start index" : "List item index", OkButton,
 				RestartBox, new Label(),
-				new Label { Text = branch ? "Start index" : "Item index", AutoSize = true }, StartBox });
-			var buttons = new FlowLayoutPanel { AutoSize = true, Dock = DockStyle.Fill, FlowDirection = FlowDirection.RightToLeft };
-			buttons.Controls.AddRange(new Control[] { cancel, OkButton });
-			table.Controls.Add(buttons);
-			table.SetColumnSpan(buttons, 2);
-			Controls.Add(table);
-			AcceptButton = OkButton;
-			CancelButton = cancel;
+				new Label { Text = branch ? "Start index" : "Item index", AutoSize = true }, StartBox);
 
 			RestartBox.CheckedChanged += (s, e) => StartBox.Enabled = RestartBox.Checked;
 			RestartBox.Checked = style.RestartIndexing;
