@@ -14,7 +14,7 @@ namespace WriterManager.Tests
     public class StartTests
     {
         /// <summary>The host's clipboard manager over the WinForms clipboard.</summary>
-        private class FormsClipboard : IClipboardManager
+        internal class FormsClipboard : IClipboardManager
         {
             public bool Contains(string format) => Clipboard.ContainsData(format);
             public object GetData(string format) => Clipboard.GetData(format);

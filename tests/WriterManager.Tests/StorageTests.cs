@@ -39,12 +39,6 @@ namespace WriterManager.Tests
             if (error != null) throw new Exception("On the STA thread", error);
         }
 
-        class ClipboardManager : IClipboardManager
-        {
-            public bool Contains(string format) { return Clipboard.ContainsData(format); }
-            public object GetData(string format) { return Clipboard.GetData(format); }
-        }
-
         class Host : RegionBase { }
 
         [Fact]
@@ -105,7 +99,7 @@ namespace WriterManager.Tests
             {
                 var area = Area();
                 area.Select(2, 6);
-                Assert.True(area.Copy(new ClipboardManager()));
+                Assert.True(area.Copy(new StartTests.FormsClipboard()));
                 Assert.Equal("bold", Clipboard.GetText());
                 string writerData = (string)Clipboard.GetData("SMath.WriterData");
                 Assert.Contains("<strong>bold</strong>", writerData);
@@ -118,11 +112,11 @@ namespace WriterManager.Tests
                 Assert.Equal(bytes.Length, offset("EndHTML"));
 
                 var target = Area("");
-                Assert.True(target.Paste(new ClipboardManager()));
+                Assert.True(target.Paste(new StartTests.FormsClipboard()));
                 Assert.Contains("<strong>bold</strong>", target.ToHTML(false));
                 target.DisabledStyles = Features.Bold;
                 target.SetText("");
-                Assert.True(target.Paste(new ClipboardManager()));
+                Assert.True(target.Paste(new StartTests.FormsClipboard()));
                 Assert.Equal("bold", target.PlainText);
                 Assert.DoesNotContain("strong", target.ToHTML(false));
 
@@ -143,7 +137,7 @@ namespace WriterManager.Tests
                 Clipboard.SetText("pasted");
                 var area = Area("");
                 area.ReadOnly = true;
-                Assert.False(area.Paste(new ClipboardManager()));
+                Assert.False(area.Paste(new StartTests.FormsClipboard()));
                 area.OnCommandSend("x");
                 Assert.Equal("", area.PlainText);
             });
