@@ -103,8 +103,7 @@ namespace WriterManager
                 
                 if (IsListBranchActive)
                 {
-                    ActiveListItem.Style.SetContext(attrs);
-                    ListStyleSync(ActiveListItem.Parent, attrs);
+                    ListStyleSync(ActiveListItem, ActiveListItem.Style.Context, attrs);
                 }
                 else
                 { ActiveListItem.Update(); }

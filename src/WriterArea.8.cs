@@ -293,6 +293,8 @@ namespace WriterManager
                         var style = globalStyle.Clone();
 					    var dictionary = ParseStyleValue(tagAttributes["style"]);
                         style.FromCSS(dictionary);
+					    // The item's own list style, written as its difference from its list.
+					    currentPara.ListAttributes.Style.FromCSS(dictionary);
                         currentPara.Alignment = style.HorizontalAlignment;
 					    currentPara.Indent = style.Indent;
                         currentPara.TextIndent = style.TextIndent;

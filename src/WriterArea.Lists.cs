@@ -159,30 +159,43 @@ namespace WriterManager
 		}
 
 		/// <summary>
-		/// Gives the whole branch of the item (its siblings) the item's context and lays the list
-		/// out again.
+		/// Gives the list of the item (its siblings of the same symbols) the item's context and lays
+		/// the list out again.
 		/// </summary>
 		private void ListBranchSync(int paragraphIndex)
 		{
 			ListNode node = Paragraphs[paragraphIndex].ListAttributes;
-			ListStyleSync(node.Parent, node.Style.Context);
+			ListStyleSync(node, node.Style.Context, node.Style.Context);
 		}
 
 		/// <summary>
-		/// Sets the style as the context of every item under the parent, so they follow it where
-		/// they did not set a value of their own, then lays the list out again.
+		/// Sets the style as the context of the item and of its siblings around it that use the
+		/// symbols of the given list, so they follow it where they did not set a value of their
+		/// own, then lays the list out again. A neighbouring list of another kind or other symbols
+		/// is left as it is.
 		/// </summary>
-		private void ListStyleSync(ListNode parent, ListMarkerStyle style)
+		private void ListStyleSync(ListNode item, ListMarkerStyle list, ListMarkerStyle style)
 		{
-			int paragraphIndex = -1;
-			foreach (ListNode child in parent.Children)
-				if (child.ParagraphIndex > -1)
-				{
-					child.Style.SetContext(style);
-					paragraphIndex = child.ParagraphIndex;
-				}
-			ListSync(paragraphIndex, true);
+			List<ListNode> siblings = item.Parent.Children;
+			int at = siblings.IndexOf(item);
+			for (int step = -1; step <= 1; step += 2)
+				for (int i = at + step; i >= 0 && i < siblings.Count && (siblings[i].ParagraphIndex < 0 || siblings[i].Style.Context.UseSameSymbols(list)); i += step)
+					if (siblings[i].ParagraphIndex > -1)
+						siblings[i].Style.SetContext(style);
+			item.Style.SetContext(style);
+			ListSync(item.ParagraphIndex, true);
 			UpdateSizes();
+		}
+
+		/// <summary>
+		/// Whether the item begins a list of its own at its level: the item before it in its branch
+		/// is of another kind or has another list style.
+		/// </summary>
+		private static bool StartsNewList(ListNode node)
+		{
+			int index = node.Parent.Children.IndexOf(node);
+			ListNode before = index > 0 ? node.Parent.Children[index - 1] : null;
+			return before != null && before.ParagraphIndex > -1 && !Equals(before.Style.Context, node.Style.Context);
 		}
 
 		/// <summary>
@@ -223,15 +236,15 @@ namespace WriterManager
 
 		/// <summary>
 		/// The list dialog's result: the paragraphs become a list of this kind if they are not
-		/// one, and the style becomes the context of the branch at the caret.
+		/// one, and the style becomes the context of the list at the caret.
 		/// </summary>
 		internal void ApplyListStyle(ListMarkerStyle style)
 		{
 			int paragraphIndex = ActiveListItem != null ? ActiveListItem.ParagraphIndex : GetParagraphIndex(SelectionLength > 0 ? SelectionStart : Caret.Index);
 			if (Paragraphs[paragraphIndex].ListAttributes == null || Paragraphs[paragraphIndex].ListAttributes.Style.GetType() != style.GetType())
 				ToggleList(style, false);
-			Paragraphs[paragraphIndex].ListAttributes.Style.SetContext(style);
-			ListBranchSync(paragraphIndex);
+			ListNode node = Paragraphs[paragraphIndex].ListAttributes;
+			ListStyleSync(node, node.Style.Context, style);
 			OnTextChanged(new WriterAreaEventArgs("ListEdit"));
 		}
 

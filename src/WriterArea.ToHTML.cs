@@ -146,8 +146,9 @@ namespace WriterManager
         if (line.ListAttributes != null)
         {
           // New list elements are opened only when a list starts or gets deeper. A sibling at the
-          // same level reuses the ul or ol left open by the previous paragraph.
-          if (indexParagraph == firstParagraph || this.Paragraphs[indexParagraph - 1].ListAttributes == null || this.Paragraphs[indexParagraph - 1].ListAttributes.Level < line.ListAttributes.Level)
+          // same level reuses the ul or ol left open by the previous paragraph, unless it began a
+          // list of its own and that one was closed.
+          if (oldIndent < line.ListAttributes.Level)
           {
             // Opens one ul or ol per level between the previous depth and this one. Each level
             // after the first is wrapped in its own li so the nesting stays valid, e.g. going from
@@ -162,16 +163,17 @@ namespace WriterManager
 
               string listType = line.ListAttributes.Style is OrderedListStyle ? "ol" : "ul";
 
-              ListNode firstManyNode = line.ListAttributes;
-              // Walks up the parents to reach the node whose children form the list at depth
-              // indexLists.
-              for (int j = this.Paragraphs[indexParagraph].ListAttributes.Level; j > indexLists; j--)
-                firstManyNode = firstManyNode.Parent;
+              ListNode pathNode = line.ListAttributes;
+              // Walks up the parents to reach the node of this paragraph's branch at depth
+              // indexLists + 1; its parent's children form the list at depth indexLists.
+              for (int j = this.Paragraphs[indexParagraph].ListAttributes.Level; j > indexLists + 1; j--)
+                pathNode = pathNode.Parent;
+              ListNode firstManyNode = pathNode.Parent;
 
               int indexWithParagraph1 = -1;
-              // The list's style is taken from the first child that is bound to a paragraph. If
-              // there is none, a bare tag is written.
-              for (int i = 0; i < firstManyNode.Children.Count; i++)
+              // The list's style is taken from the first child from that node on that is bound to
+              // a paragraph. If there is none, a bare tag is written.
+              for (int i = firstManyNode.Children.IndexOf(pathNode); i < firstManyNode.Children.Count; i++)
               {
                 if (firstManyNode.Children[i].ParagraphIndex > -1)
                 {
@@ -596,9 +598,10 @@ namespace WriterManager
           }
           if (oldIndent > 0 && (firstTag.Equals("ul", StringComparison.InvariantCultureIgnoreCase) || firstTag.Equals("ol", StringComparison.InvariantCultureIgnoreCase)))
           {
-            // The ul or ol stays open for a following sibling at the same level. Otherwise one
-            // list level is closed and the tracked depth goes down by one.
-            if (indexParagraph < endParagraph && this.Paragraphs[indexParagraph + 1].ListAttributes != null && this.Paragraphs[indexParagraph + 1].ListAttributes.Level == oldIndent)
+            // The ul or ol stays open for a following sibling at the same level in the same list.
+            // Otherwise one list level is closed and the tracked depth goes down by one.
+            if (indexParagraph < endParagraph && this.Paragraphs[indexParagraph + 1].ListAttributes != null && this.Paragraphs[indexParagraph + 1].ListAttributes.Level == oldIndent &&
+                !StartsNewList(this.Paragraphs[indexParagraph + 1].ListAttributes))
               break;
             else oldIndent--;
           }

@@ -208,6 +208,37 @@ namespace WriterManager.Tests
         }
 
         [Fact]
+        public void NeighbouringListsOfTwoKindsOrStylesAreStoredAsTwoLists()
+        {
+            var typed = new WriterArea(new SessionProfile()) { Focused = true };
+            typed.OnCommandSend("a");
+            Key(typed, Ordered);
+            foreach (string command in new[] { "ENTER", "b", "ENTER", "ENTER", "c" })
+                typed.OnCommandSend(command);
+            Key(typed, Unordered);
+            typed.OnCommandSend("ENTER");
+            typed.OnCommandSend("d");
+
+            var custom = new WriterArea(new SessionProfile());
+            custom.SetWriterData("<span style=\"font-family: 'Arial'; font-size: 10pt\"><ol style=\"list-style-type: upper-latin; --marker-prefix: '('; --marker-suffix: ')'\"><li>alpha</li><li style=\"--marker-suffix: ']'\">beta</li></ol>" +
+                "<ul style=\"list-style-type: symbol;--marker-symbol: '*'\"><li>bullet one</li><li>bullet two</li></ul><div>x</div></span>");
+            // The list dialog on the paragraph after the two lists makes a third list of its own.
+            custom.Select(custom.Paragraphs[4].FirstGlyph, custom.Paragraphs[4].FirstGlyph);
+            var dialog = new FormList(custom, new OrderedListStyle());
+            dialog.TypeBox.SelectedItem = OrderedListStyleType.LowerRoman;
+            dialog.Apply();
+
+            var copy = new WriterArea(new SessionProfile());
+            foreach (var (area, shown) in new[] { (typed, "1. 2. ● ●"), (custom, "(A) (B] * * v.") })
+            {
+                Assert.Equal(shown, Markers(area));
+                copy.SetWriterData(area.GetSerialization());
+                Assert.Equal(shown, Markers(copy));
+                Assert.Equal(area.GetSerialization(), copy.GetSerialization());
+            }
+        }
+
+        [Fact]
         public void NumberingRestartsAfterAParagraphThatInterruptsTheList()
         {
             var area = Area("a\nb\nx\nc", Ordered);
