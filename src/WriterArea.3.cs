@@ -615,10 +615,12 @@ namespace WriterManager
             else if (Glyphs[Caret.Index].TextType == WG.TextType.NewLine || Caret.Index == Glyphs.Count - 1)
             {
                 // An end-of-line glyph on an empty line (previous is a newline, or nothing before)
-                // takes the template; otherwise it takes the preceding character.
+                // takes the template; otherwise it takes the preceding character, but not its
+                // link, so that the end of a line never counts as inside a link.
                 if (Caret.Index > 0 && Glyphs[Caret.Index - 1].TextType != WG.TextType.NewLine)
                 {
                     Glyphs[Caret.Index].InheritStyle(Glyphs[Caret.Index - 1]);
+                    Glyphs[Caret.Index].LinkIndex = -1;
                 }
                 else
                 {

@@ -53,7 +53,7 @@ namespace WriterManager.Controls
 
 			// The font family list drops down from a button that shows the family in use.
 			fontFamilyList = new ListBoxEx { IntegralHeight = false, Size = new Size(200, 240), BorderStyle = BorderStyle.None };
-			fontFamilyList.Items.AddRange(FontFamily.Families.Select(f => f.Name).OrderBy(name => name).ToArray<object>());
+			fontFamilyList.Items.AddRange(FontFamily.Families.Select(f => f.Name).Distinct().OrderBy(name => name).ToArray<object>());
 			var familyDropDown = new ToolStripDropDown { Padding = Padding.Empty };
 			familyDropDown.Items.Add(new ToolStripControlHost(fontFamilyList) { AutoSize = false, Size = fontFamilyList.Size, Margin = Padding.Empty, Padding = Padding.Empty });
 			fontFamily = new ToolStripDropDownButton { ToolTipText = "Font family", DropDown = familyDropDown, AutoSize = false, Width = 130, TextAlign = ContentAlignment.MiddleLeft };

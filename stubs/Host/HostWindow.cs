@@ -94,7 +94,9 @@ namespace Host
 
         private void CanvasKeyPress(object sender, KeyPressEventArgs e)
         {
-            if (!char.IsControl(e.KeyChar))
+            // A key pressed with Alt (and not Ctrl, which some keyboards add to type a character)
+            // is a command only: it types nothing.
+            if (!char.IsControl(e.KeyChar) && (ModifierKeys & (Keys.Alt | Keys.Control)) != Keys.Alt)
                 Edit(() => region.OnCommandSend(e.KeyChar.ToString()));
             e.Handled = true;
         }
@@ -133,6 +135,8 @@ namespace Host
             object step = Call(region, "GetHistoryStep");
             string before = (string)Call(region, "GetSerialization");
             action();
+            // A dialog the action showed took the keyboard, and Mono gives it back to nobody.
+            canvas.Focus();
             if ((string)Call(region, "GetSerialization") != before)
                 history.Push(step);
         }

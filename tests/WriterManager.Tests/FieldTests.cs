@@ -188,6 +188,22 @@ namespace WriterManager.Tests
         }
 
         [Fact]
+        public void TextTypedAfterALinkAtTheLineEndStaysOutOfItAndTextTypedInsideJoinsIt()
+        {
+            var area = Area("see docs");
+            area.Focused = true;
+            area.Select(4, 8);
+            var form = new FormHyperlink(area);
+            form.AddressBox.Text = "http://x.org";
+            Ok(form);
+            foreach (string command in new[] { "LEFT", "END", " ", "m", "o", "r", "e" })
+                area.OnCommandSend(command);
+            area.Select(6, 6);
+            area.OnCommandSend("x");
+            Assert.Equal("see <a href=\"http://x.org\">doxcs</a> more", System.Text.RegularExpressions.Regex.Match(area.GetSerialization(), "see.*more").Value);
+        }
+
+        [Fact]
         public void ActivateHandsTheLinkAddressOn()
         {
             var area = Area("");

@@ -65,7 +65,9 @@ namespace WriterManager.Tests
             ToolStrip strip = Open(area, "hello world", 0, 5);
             var family = (ToolStripDropDownButton)Item(strip, "Font family");
             var size = (ToolStripComboBox)Item(strip, "Font size");
-            ((ListBox)((ToolStripControlHost)family.DropDown.Items[0]).Control).SelectedItem = "Liberation Mono";
+            var families = (ListBox)((ToolStripControlHost)family.DropDown.Items[0]).Control;
+            Assert.Equal(families.Items.Count, families.Items.Cast<string>().Distinct().Count());
+            families.SelectedItem = "Liberation Mono";
             size.SelectedItem = "14";
 
             Assert.Equal("Liberation Mono", area.Fonts[area.Glyphs[4].FontIndex].FamilyName);
