@@ -170,13 +170,15 @@ namespace WriterManager
                 var underlineStyle = (Font.Style & ~FontStyle.Strikeout) | FontStyle.Underline;
                 
                 // Desenha marcações
-                g.DrawString("#          #", new Font(Font, underlineStyle), Brushes.Red, -(2 * Font.Height), 0, StringFormat.GenericTypographic);
+                using (var underlineFont = new Font(Font, underlineStyle))
+                    g.DrawString("#          #", underlineFont, Brushes.Red, -(2 * Font.Height), 0, StringFormat.GenericTypographic);
 
                 // Estilo do risco no meio
                 var strikeoutStyle = (Font.Style & ~FontStyle.Underline) | FontStyle.Strikeout;
 
                 // Desenha marcações
-                g.DrawString("#          #", new Font(Font, strikeoutStyle), Brushes.Blue, -(2 * Font.Height), 0, StringFormat.GenericTypographic);
+                using (var strikeoutFont = new Font(Font, strikeoutStyle))
+                    g.DrawString("#          #", strikeoutFont, Brushes.Blue, -(2 * Font.Height), 0, StringFormat.GenericTypographic);
                 
                 // Encontra linhas de estilo
                 int firstUnderline = -1, underlineThickness = 0;

@@ -29,7 +29,7 @@ namespace WriterManager.Controls
 			// After base handling sets the reply to mouse activation, activate-and-eat is changed
 			// to plain activate, so the first click on an inactive window still reaches the
 			// toolbar.
-			if (clickThrough && m.Msg == 0x0021 && m.Result == (IntPtr)MA_ACTIVATEANDEAT)
+			if (ClickThrough && m.Msg == 0x0021 && m.Result == (IntPtr)MA_ACTIVATEANDEAT)
 				m.Result = new IntPtr(MA_ACTIVATE);
 		}
 	}

@@ -160,7 +160,7 @@ namespace WriterManager.Fonts
 
         public override Int32 GetHashCode()
         {
-            return base.GetHashCode();
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(this.FamilyName) ^ this.SizeInPoints.GetHashCode() ^ this.FontStyle.GetHashCode();
         }
 
         #endregion

@@ -109,7 +109,7 @@ namespace WriterManager.Glyphs
 
         public override Glyph Clone()
         {
-            ChildRegionGlyph clone = base.Clone() as ChildRegionGlyph;
+            ChildRegionGlyph clone = (ChildRegionGlyph)this.MemberwiseClone();
             clone.ChildID = this.ChildID;
             clone.ChildCode = this.ChildCode;
             return clone;

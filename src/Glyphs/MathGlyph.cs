@@ -48,7 +48,7 @@ namespace WriterManager.Glyphs
         public override Glyph Clone()
         {
             // The math region is shared by reference between the clone and the original.
-            MathGlyph clone = base.Clone() as MathGlyph;
+            MathGlyph clone = (MathGlyph)this.MemberwiseClone();
             clone.MathRegion = this.MathRegion;
             return clone;
         }
@@ -58,8 +58,8 @@ namespace WriterManager.Glyphs
             MathGlyph glyph = obj as MathGlyph;
             if (glyph == null)
                 return false;
-            // MathRegion must not be null here; the template constructor leaves it unset.
-            return base.Equals(obj) && this.MathRegion.Equals(glyph.MathRegion);
+            // The template constructor leaves MathRegion unset.
+            return base.Equals(obj) && object.Equals(this.MathRegion, glyph.MathRegion);
         }
 
         public override int GetHashCode()

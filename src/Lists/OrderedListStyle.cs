@@ -198,8 +198,10 @@ namespace WriterManager.Lists
 
             OrderedListStyle contextTyped = this.Context as OrderedListStyle;
 
+            // Digits of its own are read back only beside their type, so the type goes with them.
             if (contextTyped == null && this.Type != OrderedListStyleType.Decimal ||
-                contextTyped != null && this.Type != contextTyped.Type)
+                contextTyped != null && (this.Type != contextTyped.Type ||
+                this.Type == OrderedListStyleType.DecimalLeadingZero && this.Digits != contextTyped.Digits))
             {
                 sb.Append("list-style-type: ");
                 switch (this.Type)

@@ -108,8 +108,10 @@ namespace WriterManager.Lists
 
             UnorderedListStyle contextTyped = this.Context as UnorderedListStyle;
 
+            // A symbol of its own is read back only beside its type, so the type goes with it.
             if (contextTyped == null && this.Type != UnorderedListStyleType.Disc ||
-                contextTyped != null && this.Type != contextTyped.Type)
+                contextTyped != null && (this.Type != contextTyped.Type ||
+                this.Type == UnorderedListStyleType.Symbol && this.Symbol != contextTyped.Symbol))
             {
                 sb.AppendFormat("list-style-type: {0};", Type.ToString().ToLowerInvariant());
             }

@@ -221,15 +221,16 @@ namespace WriterManager.Tests
 
             var custom = new WriterArea(new SessionProfile());
             custom.SetWriterData("<span style=\"font-family: 'Arial'; font-size: 10pt\"><ol style=\"list-style-type: upper-latin; --marker-prefix: '('; --marker-suffix: ')'\"><li>alpha</li><li style=\"--marker-suffix: ']'\">beta</li></ol>" +
-                "<ul style=\"list-style-type: symbol;--marker-symbol: '*'\"><li>bullet one</li><li>bullet two</li></ul><div>x</div></span>");
-            // The list dialog on the paragraph after the two lists makes a third list of its own.
-            custom.Select(custom.Paragraphs[4].FirstGlyph, custom.Paragraphs[4].FirstGlyph);
+                "<ol style=\"list-style-type: decimal-leading-zero; --list-digits: 2\"><li>c</li><li style=\"list-style-type: decimal-leading-zero; --list-digits: 3\">d</li></ol>" +
+                "<ul style=\"list-style-type: symbol;--marker-symbol: '*'\"><li>bullet one</li><li style=\"list-style-type: symbol; --marker-symbol: '+'\">bullet two</li></ul><div>x</div></span>");
+            // The list dialog on the paragraph after the lists makes a list of its own.
+            custom.Select(custom.Paragraphs[6].FirstGlyph, custom.Paragraphs[6].FirstGlyph);
             var dialog = new FormList(custom, new OrderedListStyle());
             dialog.TypeBox.SelectedItem = OrderedListStyleType.LowerRoman;
             dialog.Apply();
 
             var copy = new WriterArea(new SessionProfile());
-            foreach (var (area, shown) in new[] { (typed, "1. 2. ● ●"), (custom, "(A) (B] * * v.") })
+            foreach (var (area, shown) in new[] { (typed, "1. 2. ● ●"), (custom, "(A) (B] 03. 004. * + vii.") })
             {
                 Assert.Equal(shown, Markers(area));
                 copy.SetWriterData(area.GetSerialization());

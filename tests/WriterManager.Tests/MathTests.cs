@@ -68,6 +68,9 @@ namespace WriterManager.Tests
             Assert.False(Region(area, 2).Focused);
             Type(area, "c");
             Assert.Equal("abx^2c", area.PlainText);
+            var glyph = (MathGlyph)area.Glyphs[2];
+            Assert.Same(glyph.MathRegion, ((MathGlyph)glyph.Clone()).MathRegion);
+            Assert.True(new MathGlyph(glyph).Equals(new MathGlyph(glyph)));
         }
 
         [Fact]

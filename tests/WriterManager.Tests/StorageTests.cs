@@ -193,6 +193,7 @@ namespace WriterManager.Tests
             Assert.Equal(child.Size.Width, area.Glyphs[1].Width);
             Assert.Equal(area.Glyphs[1].X + 1, child.Location.X);
             Assert.Equal(9, area.Glyphs[2].Width);
+            Assert.Equal("5", ((Glyphs.ChildRegionGlyph)area.Glyphs[1].Clone()).ChildID);
             Assert.Contains("<child-region data-id=\"5\" /><child-region data-id=\"6\" />", area.ToHTML(false));
             Assert.Equal("a\uFFFC\uFFFCb", area.GlyphsToString());
 

@@ -10,8 +10,17 @@ using Xunit;
 
 namespace WriterManager.Tests
 {
-    public class ToolbarTests
+    public class ToolbarTests : IDisposable
     {
+        /// <summary>
+        /// Closes the toolbar after each test: left to the finalizers when the test domain unloads,
+        /// its hosted controls can outlive their fonts and crash the runner.
+        /// </summary>
+        public void Dispose()
+        {
+            WriterEnvironment.Toolbar?.Dispose();
+        }
+
         /// <summary>
         /// Sets the text, focuses the area as the host does, selects glyphs start..end and shows
         /// the toolbar with its key.
