@@ -101,7 +101,7 @@ namespace WriterManager
 					list.Add(lineMetrics2);
 					j = lineMetrics2.LastGlyph + 1;
 				}
-				lastParagraph = list.Count - 1;
+				lastParagraph = this.Paragraphs.Count - 1;
 			}
 			int num4 = list.Count - 1;
 			// Paragraphs after the edited range keep their metrics; only their glyph bounds move

@@ -338,7 +338,7 @@ namespace WriterManager
 				int fL = Math.Min(4, Padding.Left), fR = Math.Min(4, Padding.Right);
 				// Selecting from the very start also shades the strip left of the first glyph, but
 				// only when that glyph is visible.
-				if(SelectionStart == 0 && visibleGlyphs[0] == 0)
+				if(SelectionStart == 0 && visibleGlyphs.Count > 0 && visibleGlyphs[0] == 0)
 					g.FillRectangle(focusBrush, Glyphs[0].VisibleLeftBound - fL, 0, fL, Lines[0].HeightWithSpacing);
 				for(int i = 0; i < visibleGlyphs.Count; i++)
 				{
@@ -361,7 +361,7 @@ namespace WriterManager
 					// The glyph after a line's last glyph opens the next line. A strip left of it
 					// extends the selection into that line's left padding.
 					int trailingIndex = index + 1;
-					if(trailingIndex < SelectionStart)
+					if(trailingIndex >= SelectionEnd)
 						continue;
 					g.FillRectangle(focusBrush, Glyphs[trailingIndex].VisibleLeftBound - fL, Lines[Glyphs[trailingIndex].Line].Y, fL, Lines[Glyphs[trailingIndex].Line].HeightWithSpacing);
 				}

@@ -619,8 +619,12 @@ namespace WriterManager
                                     }
                                     else
                                     {
-                                        Glyphs.Insert(Caret.Index, new Glyph("\n", Caret.Template));
+                                        // Both parts of the split paragraph are of this paragraph. A
+                                        // selection lends the glyph at its end the paragraph of its
+                                        // first glyph, and the caret's style can take it from there.
+                                        Glyphs.Insert(Caret.Index, new Glyph("\n", Caret.Template) { Paragraph = Paragraphs[paragraphStartIndex] });
                                         Caret.Index++;
+                                        Glyphs[Caret.Index].Paragraph = Paragraphs[paragraphStartIndex];
                                         UpdateParagraphs(paragraphStartIndex, paragraphEndIndex, 1);
 
                                         // The new paragraph carries over the list attributes. A

@@ -242,8 +242,8 @@ namespace WriterManager
             {
                 // Modal dialogs are not shown in the web build.
                 if (GlobalProfile.IsWebApplication) { return; }
-                FormStatistics statistics = new FormStatistics(this);
-                statistics.ShowDialog();
+                using (FormStatistics statistics = new FormStatistics(this))
+                    statistics.ShowDialog();
             }
             // Document
             else if (!ReadOnly)
@@ -761,10 +761,10 @@ namespace WriterManager
                         List<Glyph> open = StringToGlyphs(WriterEnvironment.PrimaryQuotes[0]);
                         List<Glyph> close = StringToGlyphs(WriterEnvironment.PrimaryQuotes[1]);
 
-                        // Expected shift of the old end after both quotes are inserted. The -2
-                        // means a one-glyph opening quote plus a one-glyph closing quote add no
-                        // net shift. For example, with one glyph each, newLength = 1 + 1 - 2 = 0,
-                        // so the caret goes to oldEnd + 0.
+                        // Expected shift of the old end after both quotes are inserted. Each list
+                        // ends with a terminator that InsertGlyphs drops, hence the -2. For
+                        // example, with one glyph each, newLength = 2 + 2 - 2 = 2, so the caret
+                        // goes after the closing quote.
                         int newLength = open.Count + close.Count - 2;
 
                         // A combining opening quote after normal text merges into the glyph before
@@ -850,8 +850,8 @@ namespace WriterManager
                 else if (e.KeyData == KeyboardCommands.ShowCommands.InputKeys)
                 {
                     if (GlobalProfile.IsWebApplication) { return; }
-                    FormCommands commands = new FormCommands();
-                    commands.ShowDialog();
+                    using (FormCommands commands = new FormCommands())
+                        commands.ShowDialog();
                 }
                 else if (e.KeyData == KeyboardCommands.ShowToolbar.InputKeys)
                 {
@@ -1067,7 +1067,7 @@ namespace WriterManager
             {
                 // The hit box is widened by one pixel all round, so clicks on a field's edge still
                 // focus it.
-                System.Drawing.Rectangle fgrb = new System.Drawing.Rectangle(Glyphs[gi].X, Glyphs[gi].Y - 1, Glyphs[gi].Width + 2, Glyphs[gi].Height + 2);
+                System.Drawing.Rectangle fgrb = new System.Drawing.Rectangle(Glyphs[gi].X - 1, Glyphs[gi].Y - 1, Glyphs[gi].Width + 2, Glyphs[gi].Height + 2);
                 if (fgrb.Contains((int)x, (int)y))
                 {
                     foHandle = gi;

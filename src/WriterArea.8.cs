@@ -229,7 +229,7 @@ namespace WriterManager
 					if (i > 1 && listNodes.Count > 0 &&  !multiTags[i-1].Equals("li>", StringComparison.InvariantCultureIgnoreCase))
 					{
 						//we need to jump to the next line to be on the new line
-						glyphs.Add(new Glyph("\n", currentGlyph));
+						glyphs.Add(new Glyph("\n", currentGlyph) { FontIndex = AreaFontIndex(currentGlyph.FontIndex) });
 					}
 					var tagAttributes = ParseTagAttributes(tag.Split('>')[0]);
 
@@ -428,7 +428,7 @@ namespace WriterManager
 							{
 								decValue = ((char)int.Parse(decValue.Substring(3, decValue.Length - 4), NumberStyles.HexNumber)).ToString();
 							}
-							glyphs.Add(new Glyph(decValue, currentGlyph));
+							glyphs.Add(new Glyph(decValue, currentGlyph) { FontIndex = AreaFontIndex(currentGlyph.FontIndex) });
 							// As with fields, the pushed glyph only balances the closing span, and
 							// continue skips the text step.
 							tagStack.Push(currentGlyph);
@@ -618,9 +618,13 @@ namespace WriterManager
 							Hyperlinks.Add(link);
 							index = Hyperlinks.Count - 1;
 						}
-						// An anchor without href pushes nothing, yet its closing tag still pops,
-						// which removes the enclosing style.
 						tagStack.Push(new Glyph("", currentGlyph) { LinkIndex = index });
+					}
+					else
+					{
+						// An anchor without href still pushes, so its closing tag has something
+						// to pop.
+						tagStack.Push(new Glyph("", currentGlyph));
 					}
 				}
                 else if (tag.StartsWith("img ", StringComparison.OrdinalIgnoreCase))
@@ -823,6 +827,22 @@ namespace WriterManager
 			glyphs.Add(new TerminatorGlyph(currentGlyph));
 
 			return glyphs;
+
+			// The index in the area's Fonts of a font of the local list, the same remapping as
+			// above for the glyphs emitted on their own.
+			int AreaFontIndex(int localIndex)
+			{
+				int fontIndex = Fonts.FindIndex(x => x.FamilyName.Equals(fonts[localIndex].FamilyName, StringComparison.OrdinalIgnoreCase) &&
+				                                               (Math.Abs(x.SizeInPoints - fonts[localIndex].SizeInPoints) < Single.Epsilon) &&
+				                                               x.FontStyle == fonts[localIndex].FontStyle);
+				if (fontIndex == -1)
+				{
+					Fonts.Add(new WFont(fonts[localIndex]));
+					fontIndex = Fonts.Count - 1;
+					fonts[localIndex].Sync(Fonts[fontIndex]);
+				}
+				return fontIndex;
+			}
 		}
 		#endregion
 	}

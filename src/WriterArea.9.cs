@@ -370,8 +370,8 @@ namespace WriterManager
                     // Handle sequences of 2 or more spaces.
                     if (spacesLength > 0)
                     {
-                        // Last space in sequence? Flush it.
-                        if (Glyphs[n + 1].Text != " ") {
+                        // Last space in sequence or in the range? Flush it.
+                        if (n + 1 == end || Glyphs[n + 1].Text != " ") {
                             if (spacesLength == 1)
                                 textContent.Append("<sp/>");
                             else
@@ -526,15 +526,15 @@ namespace WriterManager
 
             GetSelection();
 
-            FormThesaurus form = new FormThesaurus(this);
-            if (form.ShowDialog() != DialogResult.OK)
-            {
-                if (prevSelectionLength == 0)
-                    SelectNone();
+            using (FormThesaurus form = new FormThesaurus(this))
+                if (form.ShowDialog() != DialogResult.OK)
+                {
+                    if (prevSelectionLength == 0)
+                        SelectNone();
 
-                Caret.Hide = prevCare;
-                OnCanvasChanged(new WriterAreaEventArgs("ThesaurusSkip"));
-            }
+                    Caret.Hide = prevCare;
+                    OnCanvasChanged(new WriterAreaEventArgs("ThesaurusSkip"));
+                }
         }
 
         internal void SpellCheckDialog()
@@ -542,8 +542,8 @@ namespace WriterManager
             if (GlobalProfile.IsWebApplication)
                 return;
 
-            FormSpellCheck form = new FormSpellCheck(this);
-            form.ShowDialog();
+            using (FormSpellCheck form = new FormSpellCheck(this))
+                form.ShowDialog();
         }
 
         public bool IsSpellCheckAvailable() {

@@ -221,6 +221,8 @@ namespace WriterManager {
 				this.Fonts[i].Dispose();
 			if (this.Caret != null)
 				this.Caret.Dispose();
+			this.DoubleClick.Dispose();
+			this.KeyboardInput.Dispose();
 		}
 
 		public RegionSelectionStatus GetSelectionStatus()
@@ -588,7 +590,8 @@ namespace WriterManager {
 		private void UpdateGlyphsSizes(int first, int last)
 		{
 			// A 1x1 bitmap gives a Graphics object for measuring only. Nothing is drawn.
-			using (Graphics g = Graphics.FromImage(new Bitmap(1, 1)))
+			using (var bitmap = new Bitmap(1, 1))
+			using (Graphics g = Graphics.FromImage(bitmap))
 				for (int i = first; i <= last; i++) {
 					Size size = MeasureGlyphSize(g, i);
 					Glyphs[i].Width = size.Width;
@@ -729,7 +732,7 @@ namespace WriterManager {
 						// relative to the text baseline.
 						int childMiddleToBaseline = (int)mathRegion.MiddleLine + middleToBaseline + 4;
 						fontAscent = Math.Max(fontAscent, childMiddleToBaseline);
-						descent = Math.Max(descent,  mathRegion.Size.Height - fontAscent);
+						descent = Math.Max(descent,  mathRegion.Size.Height - childMiddleToBaseline);
 					} else if (glyph is ChildRegionGlyph) {
 						ChildRegionGlyph childRegion = glyph as ChildRegionGlyph;
 						childRegion.MiddleToBaseLine = baseFont.CapHeight / 2;
@@ -739,8 +742,9 @@ namespace WriterManager {
 						lineMetrics.HasChildrenRegions = true;
 					} else if (glyph.IsLineOwner) { //(render / measure) need to be separate here - we need the rendering to be always in sync
 						// A line owner must start its own line. A newline glyph is inserted in
-						// front of it and every index at or after i (caret, selection ends, pivot)
-						// shifts by one. The caller gets 1 back so its glyph count stays in sync.
+						// front of it and every index after i (caret, selection ends, pivot)
+						// shifts by one; a caret at i stays before the newline, at the line end.
+						// The caller gets 1 back so its glyph count stays in sync.
 						if (i > 0 && !Glyphs[prevIndex].IsLineOwner && Glyphs[prevIndex].TextType != TextType.NewLine) {
 							//we need to insert a new line otherwise if previous glyph is not a new line (glyph might be the caret)
 							Glyphs.Insert(i, new Glyph("\n", Glyphs[prevIndex]));

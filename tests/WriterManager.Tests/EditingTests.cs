@@ -154,13 +154,15 @@ namespace WriterManager.Tests
         /// <summary>
         /// Paints the area the way the host does and counts the dark pixels of each row.
         /// </summary>
-        static int[] PaintedRows(WriterArea area)
+        static int[] PaintedRows(WriterArea area, Rectangle? clip = null)
         {
             using (var bitmap = new Bitmap(100, 40))
             {
                 using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
                 {
                     graphics.Clear(Color.White);
+                    if (clip != null)
+                        graphics.SetClip(clip.Value);
                     area.OnPaint(new PaintEventOptions(SMath.Drawing.Graphics.Specifics.GraphicsFromNativeCanvas(graphics), new RectangleF(0, 0, 100, 40)));
                 }
                 return Enumerable.Range(0, bitmap.Height).Select(y => Enumerable.Range(0, bitmap.Width).Count(x => bitmap.GetPixel(x, y).GetBrightness() < 0.5f)).ToArray();
@@ -182,6 +184,9 @@ namespace WriterManager.Tests
             Assert.True(rows.Sum() > 20);
             // The top inked row is the tops of the stems, or the overline above them.
             Assert.Equal(overline, rows.First(n => n > 0) > area.Glyphs[0].Width);
+            // A repaint right of the text finds no glyph there, with or without a selection.
+            area.Focused = true;
+            Assert.Equal(0, PaintedRows(area, new Rectangle(60, 0, 40, 40)).Sum());
         }
 
         [Theory]

@@ -111,6 +111,11 @@ namespace WriterManager.Tests
             Assert.Equal("● -", Markers(area));
             area.OnCommandSend("b");
             Assert.Equal("    ● a\nb", area.PlainText.Replace("\r", ""));
+
+            // Enter at the end, reached after a select all, makes a paragraph like the last one.
+            foreach (string command in new[] { "SELECTALL", "END", "ENTER" })
+                area.OnCommandSend(command);
+            Assert.Equal("● - -", Markers(area));
         }
 
         [Fact]

@@ -90,6 +90,16 @@ namespace WriterManager.Tests
             Assert.Equal("onetwo ", plain.PlainText);
             Assert.Contains("font-size: 20pt", plain.ToHTML(false));
             Assert.Contains("text-align: right", plain.ToHTML(false));
+
+            // An anchor without an address, and a control character and a nested list's line
+            // break, each under a font that only the stored styles name.
+            var mixed = Area("<span style=\"font-family: 'Arial'; font-size: 10pt\"><div style=\"font-size: 12pt\"><strong>b<a name=\"n\">x</a>y</strong>" +
+                "<span style=\"font-family: 'Courier New'\">c<span class=\"control-character\">&#x0007;</span></span></div>" +
+                "<ul><li style=\"font-family: 'Times New Roman'\"><strong>one</strong> two<ul><li>three</li></ul></li></ul></span>");
+            // Fonts of "bxy", "c" and the control character, the paragraph end, "one", " two" and
+            // the line break before the nested list.
+            Assert.Equal("1 1 1 2 2 3 4 4 4 5 5 5 5 5", string.Join(" ", mixed.Glyphs.Take(14).Select(g => g.FontIndex)));
+            Assert.Equal(new[] { "Arial", "Courier New", "Times New Roman" }, new[] { 1, 2, 5 }.Select(i => mixed.Fonts[i].FamilyName));
         }
 
         [Fact]
