@@ -19,31 +19,31 @@ namespace WriterManager
 		private void UpdateParagraphs(int firstParagraph, int lastParagraph, int glyphsShift)
 		{
 			WriterEnvironment.LogInfo("> UpdateParagraphs");
-			int num = 0;
-			int num2 = this.Glyphs.Count - 1;
+			int firstGlyph = 0;
+			int lastGlyph = this.Glyphs.Count - 1;
 			if (this.Paragraphs.Count > 1)
 			{
-				num = this.Paragraphs[firstParagraph].FirstGlyph;
+				firstGlyph = this.Paragraphs[firstParagraph].FirstGlyph;
 				// LastGlyph still holds the position from before the edit, so the shift is added
 				// to find where the range now ends.
-				num2 = this.Paragraphs[lastParagraph].LastGlyph + glyphsShift;
+				lastGlyph = this.Paragraphs[lastParagraph].LastGlyph + glyphsShift;
 			}
-			List<LineMetrics> list = new List<LineMetrics>();
+			List<LineMetrics> newParagraphs = new List<LineMetrics>();
 			// Indices in the new list where a run of list paragraphs starts. Each is passed to
 			// ListSync once the new list is in place.
-			List<int> list2 = new List<int>();
+			List<int> listRunStarts = new List<int>();
 			for (int i = 0; i < firstParagraph; i++)
 			{
-				list.Add(this.Paragraphs[i]);
+				newParagraphs.Add(this.Paragraphs[i]);
 				// A list run starts at a list paragraph that is first or follows a paragraph
 				// without list attributes.
 				if (this.Paragraphs[i].ListAttributes != null && (i == 0 || this.Paragraphs[i - 1].ListAttributes == null))
 				{
-					list2.Add(i);
+					listRunStarts.Add(i);
 				}
 			}
-			int j = (this.Paragraphs.Count == 0) ? 0 : num;
-			while (j <= num2)
+			int j = (this.Paragraphs.Count == 0) ? 0 : firstGlyph;
+			while (j <= lastGlyph)
 			{
 				LineMetrics lineMetrics = new LineMetrics(j);
 				lineMetrics.Alignment = this.Glyphs[j].Paragraph.Alignment;
@@ -57,53 +57,53 @@ namespace WriterManager
 					// Each paragraph gets its own copy, so numbering set by ListSync does not leak
 					// into the glyph's shared paragraph.
 					lineMetrics.ListAttributes = lineMetrics.ListAttributes.Clone();
-					if (list.Count == 0 || list[list.Count - 1].ListAttributes == null)
+					if (newParagraphs.Count == 0 || newParagraphs[newParagraphs.Count - 1].ListAttributes == null)
 					{
-						list2.Add(list.Count);
+						listRunStarts.Add(newParagraphs.Count);
 					}
 				}
 				// A nonzero return means UpdateLineMetrics added or removed glyphs. Both the total
 				// shift and the end of the range grow by it so the loop still stops at the true
 				// end.
-				int num3 = this.UpdateLineMetrics(lineMetrics, true, 0);
-				list.Add(lineMetrics);
-				if (num3 != 0)
+				int addedGlyphs = this.UpdateLineMetrics(lineMetrics, true, 0);
+				newParagraphs.Add(lineMetrics);
+				if (addedGlyphs != 0)
 				{
-					glyphsShift += num3;
-					num2 += num3;
+					glyphsShift += addedGlyphs;
+					lastGlyph += addedGlyphs;
 				}
 				j = lineMetrics.LastGlyph + 1;
 			}
 			// The walk must land exactly one past the range end. If it does not, everything from j
 			// to the last glyph is rebuilt, and all of it counts as the edited range.
-			if (j > 0 && j != num2 + 1)
+			if (j > 0 && j != lastGlyph + 1)
 			{
 				WriterEnvironment.LogInfo("Wrong shift applied.");
-				num2 = this.Glyphs.Count - 1;
-				while (j <= num2)
+				lastGlyph = this.Glyphs.Count - 1;
+				while (j <= lastGlyph)
 				{
-					LineMetrics lineMetrics2 = new LineMetrics(j);
-					lineMetrics2.Alignment = this.Glyphs[j].Paragraph.Alignment;
-					lineMetrics2.Indent = this.Glyphs[j].Paragraph.Indent;
-					lineMetrics2.TextIndent = this.Glyphs[j].Paragraph.TextIndent;
-					lineMetrics2.SeparatorStyle = this.Glyphs[j].Paragraph.SeparatorStyle;
-					lineMetrics2.SeparatorThickness = this.Glyphs[j].Paragraph.SeparatorThickness;
-					lineMetrics2.ListAttributes = this.Glyphs[j].Paragraph.ListAttributes;
-					if (lineMetrics2.ListAttributes != null)
+					LineMetrics lineMetrics = new LineMetrics(j);
+					lineMetrics.Alignment = this.Glyphs[j].Paragraph.Alignment;
+					lineMetrics.Indent = this.Glyphs[j].Paragraph.Indent;
+					lineMetrics.TextIndent = this.Glyphs[j].Paragraph.TextIndent;
+					lineMetrics.SeparatorStyle = this.Glyphs[j].Paragraph.SeparatorStyle;
+					lineMetrics.SeparatorThickness = this.Glyphs[j].Paragraph.SeparatorThickness;
+					lineMetrics.ListAttributes = this.Glyphs[j].Paragraph.ListAttributes;
+					if (lineMetrics.ListAttributes != null)
 					{
-						lineMetrics2.ListAttributes = lineMetrics2.ListAttributes.Clone();
-						if (list.Count == 0 || list[list.Count - 1].ListAttributes == null)
+						lineMetrics.ListAttributes = lineMetrics.ListAttributes.Clone();
+						if (newParagraphs.Count == 0 || newParagraphs[newParagraphs.Count - 1].ListAttributes == null)
 						{
-							list2.Add(list.Count);
+							listRunStarts.Add(newParagraphs.Count);
 						}
 					}
-					this.UpdateLineMetrics(lineMetrics2, true, 0);
-					list.Add(lineMetrics2);
-					j = lineMetrics2.LastGlyph + 1;
+					this.UpdateLineMetrics(lineMetrics, true, 0);
+					newParagraphs.Add(lineMetrics);
+					j = lineMetrics.LastGlyph + 1;
 				}
 				lastParagraph = this.Paragraphs.Count - 1;
 			}
-			int num4 = list.Count - 1;
+			int newLastParagraph = newParagraphs.Count - 1;
 			// Paragraphs after the edited range keep their metrics; only their glyph bounds move
 			// by the net shift.
 			for (int k = lastParagraph + 1; k < this.Paragraphs.Count; k++)
@@ -113,27 +113,27 @@ namespace WriterManager
 					this.Paragraphs[k].FirstGlyph += glyphsShift;
 					this.Paragraphs[k].LastGlyph += glyphsShift;
 				}
-				if (this.Paragraphs[k].ListAttributes != null && (list.Count == 0 || list[list.Count - 1].ListAttributes == null))
+				if (this.Paragraphs[k].ListAttributes != null && (newParagraphs.Count == 0 || newParagraphs[newParagraphs.Count - 1].ListAttributes == null))
 				{
-					list2.Add(list.Count);
+					listRunStarts.Add(newParagraphs.Count);
 				}
-				list.Add(this.Paragraphs[k]);
+				newParagraphs.Add(this.Paragraphs[k]);
 			}
 			// Wrapped lines are patched in place before Wrap runs. Lines are walked from the end.
-			// Lines of later paragraphs take the change in paragraph count (num5) and the glyph
+			// Lines of later paragraphs take the change in paragraph count (paragraphCountChange) and the glyph
 			// shift. Lines inside the range are pointed at firstParagraph, so Wrap only looks up
 			// their indices and rebuilds them. The walk stops at the first line at or before
 			// firstParagraph, since earlier lines are untouched.
 			if (this.WrapWidth > 0)
 			{
-				// num5 is the change in paragraph count. If two old paragraphs became three, num4
-				// - lastParagraph is 1.
-				int num5 = num4 - lastParagraph;
+				// paragraphCountChange is the change in paragraph count. If two old paragraphs became
+				// three, newLastParagraph - lastParagraph is 1.
+				int paragraphCountChange = newLastParagraph - lastParagraph;
 				for (int l = this.Lines.Count - 1; l > -1; l--)
 				{
 					if (this.Lines[l].ParentIndex > lastParagraph)
 					{
-						this.Lines[l].ParentIndex += num5;
+						this.Lines[l].ParentIndex += paragraphCountChange;
 						this.Lines[l].FirstGlyph += glyphsShift;
 						this.Lines[l].LastGlyph += glyphsShift;
 					}
@@ -148,21 +148,21 @@ namespace WriterManager
 				}
 			}
 			// ListSync and Wrap read this.Paragraphs, so the new list has to be stored first.
-			this.Paragraphs = list;
-			foreach (int num6 in list2)
+			this.Paragraphs = newParagraphs;
+			foreach (int listRunStart in listRunStarts)
 			{
-				this.ListSync(num6, false);
+				this.ListSync(listRunStart, false);
 			}
-			this.Wrap(firstParagraph, num4);
+			this.Wrap(firstParagraph, newLastParagraph);
 			this.UpdateSizes();
 		}
 
 		private void UpdateParagraphs(int firstGlyph, int lastGlyph)
 		{
 			WriterEnvironment.LogInfo("> UpdateParagraphs(2)");
-			int paragraphIndex = this.GetParagraphIndex(firstGlyph);
-			int paragraphIndex2 = this.GetParagraphIndex(lastGlyph);
-			this.UpdateParagraphs(paragraphIndex, paragraphIndex2, 0);
+			int firstParagraph = this.GetParagraphIndex(firstGlyph);
+			int lastParagraph = this.GetParagraphIndex(lastGlyph);
+			this.UpdateParagraphs(firstParagraph, lastParagraph, 0);
 		}
 
 		private void UpdateParagraphs()
@@ -190,7 +190,7 @@ namespace WriterManager
 				}
 				return;
 			}
-			List<LineMetrics> list = new List<LineMetrics>();
+			List<LineMetrics> newLines = new List<LineMetrics>();
 			// MinWidth is the widest indent plus unbreakable width of any paragraph, and never
 			// less than 10. The break width never goes below it, so each line can hold its widest
 			// unit.
@@ -199,7 +199,7 @@ namespace WriterManager
 			{
 				this.MinWidth = Math.Max(WriterEnvironment.PointsToPixels(this.Paragraphs[j].Indent) + this.Paragraphs[j].MinWidth, this.MinWidth);
 			}
-			int num = Math.Max(this.WrapWidth, this.MinWidth);
+			int breakWidth = Math.Max(this.WrapWidth, this.MinWidth);
 			for (int k = 0; k < this.Paragraphs.Count; k++)
 			{
 				if (k < firstParagraph || k > lastParagraph)
@@ -208,33 +208,33 @@ namespace WriterManager
 					{
 						if (this.Lines[l].ParentIndex == k)
 						{
-							list.Add(this.Lines[l]);
+							newLines.Add(this.Lines[l]);
 						}
 					}
 				}
-				else if (this.Paragraphs[k].FirstGlyph == this.Paragraphs[k].LastGlyph || this.Paragraphs[k].Width < num)
+				else if (this.Paragraphs[k].FirstGlyph == this.Paragraphs[k].LastGlyph || this.Paragraphs[k].Width < breakWidth)
 				{
 					LineMetrics lineMetrics = this.Paragraphs[k].Clone();
 					lineMetrics.ParentIndex = k;
-					list.Add(lineMetrics);
+					newLines.Add(lineMetrics);
 				}
 				else
 				{
-					int num2 = this.Paragraphs[k].FirstGlyph;
-					while (num2 < this.Paragraphs[k].LastGlyph)
+					int lineStart = this.Paragraphs[k].FirstGlyph;
+					while (lineStart < this.Paragraphs[k].LastGlyph)
 					{
-						LineMetrics lineMetrics2 = new LineMetrics(num2);
-						lineMetrics2.ParentIndex = k;
-						lineMetrics2.Alignment = this.Paragraphs[k].Alignment;
-						lineMetrics2.Indent = this.Paragraphs[k].Indent;
-						lineMetrics2.TextIndent = this.Paragraphs[k].TextIndent;
-						this.UpdateLineMetrics(lineMetrics2, false, num);
-						list.Add(lineMetrics2);
-						num2 = lineMetrics2.LastGlyph + 1;
+						LineMetrics lineMetrics = new LineMetrics(lineStart);
+						lineMetrics.ParentIndex = k;
+						lineMetrics.Alignment = this.Paragraphs[k].Alignment;
+						lineMetrics.Indent = this.Paragraphs[k].Indent;
+						lineMetrics.TextIndent = this.Paragraphs[k].TextIndent;
+						this.UpdateLineMetrics(lineMetrics, false, breakWidth);
+						newLines.Add(lineMetrics);
+						lineStart = lineMetrics.LastGlyph + 1;
 					}
 				}
 			}
-			this.Lines = list;
+			this.Lines = newLines;
 		}
 
 		/// <summary>
