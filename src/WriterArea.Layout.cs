@@ -246,80 +246,80 @@ namespace WriterManager
 			WriterEnvironment.LogInfo("> UpdateLinesAlignment");
 			// A paragraph's last line is justified only when it is wider than 80% of the area, so
 			// a short closing line keeps natural spacing.
-			int num = (int)((double)this.InnerSize.Width * 0.8);
-			int num2 = 0;
+			int lastLineJustifyWidth = (int)((double)this.InnerSize.Width * 0.8);
+			int y = 0;
 			for (int i = 0; i < this.Lines.Count; i++)
 			{
 				LineMetrics lineMetrics = this.Lines[i];
-				lineMetrics.Y = num2;
-				num2 += lineMetrics.HeightWithSpacing + this.LineGapPx;
+				lineMetrics.Y = y;
+				y += lineMetrics.HeightWithSpacing + this.LineGapPx;
 				if (lineMetrics.ParentIndex >= firstParagraph && lineMetrics.ParentIndex <= lastParagraph)
 				{
-					LineMetrics lineMetrics2 = this.Paragraphs[lineMetrics.ParentIndex];
+					LineMetrics paragraph = this.Paragraphs[lineMetrics.ParentIndex];
 					// TextIndent applies only to a paragraph's first line.
-					int num3 = (lineMetrics.FirstGlyph == lineMetrics2.FirstGlyph) ? WriterEnvironment.PointsToPixels(lineMetrics2.TextIndent) : 0;
-					int num4 = WriterEnvironment.PointsToPixels(lineMetrics2.Indent) + num3;
-					int num5 = 0;
-					int num6 = 0;
-					if ((lineMetrics2.Alignment & Features.HorizontalAlignments) == Features.RightAlignment)
+					int textIndent = (lineMetrics.FirstGlyph == paragraph.FirstGlyph) ? WriterEnvironment.PointsToPixels(paragraph.TextIndent) : 0;
+					int lineX = WriterEnvironment.PointsToPixels(paragraph.Indent) + textIndent;
+					int gapPadding = 0;
+					int gapRemainder = 0;
+					if ((paragraph.Alignment & Features.HorizontalAlignments) == Features.RightAlignment)
 					{
-						num4 += this.InnerSize.Width - lineMetrics.Width;
+						lineX += this.InnerSize.Width - lineMetrics.Width;
 					}
-					else if ((lineMetrics2.Alignment & Features.HorizontalAlignments) == Features.CenterAlignment)
+					else if ((paragraph.Alignment & Features.HorizontalAlignments) == Features.CenterAlignment)
 					{
 						// Centering excludes the first-line indent from the free space, so the
 						// indented first line still sits centered.
-						num4 += (this.InnerSize.Width - lineMetrics.Width + num3) / 2;
+						lineX += (this.InnerSize.Width - lineMetrics.Width + textIndent) / 2;
 					}
-					else if ((lineMetrics2.Alignment & Features.HorizontalAlignments) == Features.JustifyAlignment)
+					else if ((paragraph.Alignment & Features.HorizontalAlignments) == Features.JustifyAlignment)
 					{
 						// Trailing spaces take no extra width. Example: 30 px spare over 7 gaps
 						// gives 4 px each, and the 2 px remainder go to the first two gaps.
-						int num7 = lineMetrics.Whitespaces - lineMetrics.TrailingWhitespacesCount;
-						if (num7 > 0)
+						int gapCount = lineMetrics.Whitespaces - lineMetrics.TrailingWhitespacesCount;
+						if (gapCount > 0)
 						{
-							num5 = (this.InnerSize.Width - lineMetrics.Width) / num7;
-							num6 = (this.InnerSize.Width - lineMetrics.Width) % num7;
+							gapPadding = (this.InnerSize.Width - lineMetrics.Width) / gapCount;
+							gapRemainder = (this.InnerSize.Width - lineMetrics.Width) % gapCount;
 						}
 						else
 						{
-							num5 = 0;
-							num6 = 0;
+							gapPadding = 0;
+							gapRemainder = 0;
 						}
 					}
-					lineMetrics.X = num4;
-					if (lineMetrics2.ListAttributes != null && lineMetrics.FirstGlyph == lineMetrics2.FirstGlyph)
+					lineMetrics.X = lineX;
+					if (paragraph.ListAttributes != null && lineMetrics.FirstGlyph == paragraph.FirstGlyph)
 					{
 						// The marker sits left of the text by the marker width and the text
 						// margin. Far-aligned markers use the widest sibling marker, so all text
 						// in the list lines up.
-						float x = -0.5f + (float)lineMetrics.X - ((lineMetrics2.ListAttributes.Style.Alignment == MarkerAlignment.Far) ? ((float)lineMetrics2.ListAttributes.Parent.MaxChildWidth) : ((float)lineMetrics2.ListAttributes.Marker.Width)) - (float)WriterEnvironment.PointsToPixels(lineMetrics2.ListAttributes.Style.TextMargin);
+						float x = -0.5f + (float)lineMetrics.X - ((paragraph.ListAttributes.Style.Alignment == MarkerAlignment.Far) ? ((float)paragraph.ListAttributes.Parent.MaxChildWidth) : ((float)paragraph.ListAttributes.Marker.Width)) - (float)WriterEnvironment.PointsToPixels(paragraph.ListAttributes.Style.TextMargin);
 						// The marker's first baseline is placed on the line's baseline.
-						int num8 = lineMetrics.Y + lineMetrics.Ascent - (lineMetrics2.ListAttributes.Marker.Lines[0].Ascent + lineMetrics2.ListAttributes.Marker.Padding.Top + lineMetrics2.ListAttributes.Marker.Margin.Top);
-						lineMetrics2.ListAttributes.MarkerLocation = new PointF(x, (float)num8);
+						int markerY = lineMetrics.Y + lineMetrics.Ascent - (paragraph.ListAttributes.Marker.Lines[0].Ascent + paragraph.ListAttributes.Marker.Padding.Top + paragraph.ListAttributes.Marker.Margin.Top);
+						paragraph.ListAttributes.MarkerLocation = new PointF(x, (float)markerY);
 					}
-					int j = num4;
+					int glyphX = lineX;
 					// Glyphs start 2 px further left on other systems than on Windows.
 					if (GlobalProfile.OS != OSType.Windows)
 					{
-						j -= 2;
+						glyphX -= 2;
 					}
 					for (int k = lineMetrics.FirstGlyph; k <= lineMetrics.LastGlyph; k++)
 					{
 						Glyph glyph = this.Glyphs[k];
 						glyph.Line = i;
-						glyph.Paragraph = lineMetrics2;
+						glyph.Paragraph = paragraph;
 						glyph.JustifyPadding = 0;
-						if (glyph.TextType == TextType.WhiteSpace && (num5 > 0 || num6 > 0) && (lineMetrics.LastGlyph != lineMetrics2.LastGlyph || lineMetrics.Width > num) && (lineMetrics.TrailingWhitespacesCount == 0 || k < lineMetrics.TrailingWhitespacesIndex))
+						if (glyph.TextType == TextType.WhiteSpace && (gapPadding > 0 || gapRemainder > 0) && (lineMetrics.LastGlyph != paragraph.LastGlyph || lineMetrics.Width > lastLineJustifyWidth) && (lineMetrics.TrailingWhitespacesCount == 0 || k < lineMetrics.TrailingWhitespacesIndex))
 						{
-							glyph.JustifyPadding = num5;
-							if (num6 > 0)
+							glyph.JustifyPadding = gapPadding;
+							if (gapRemainder > 0)
 							{
 								glyph.JustifyPadding++;
-								num6--;
+								gapRemainder--;
 							}
 						}
-						glyph.X = j + glyph.LeftPadding + glyph.JustifyPadding;
+						glyph.X = glyphX + glyph.LeftPadding + glyph.JustifyPadding;
 						glyph.Y = lineMetrics.Y;
 						if (glyph is MathGlyph)
 						{
@@ -343,22 +343,22 @@ namespace WriterManager
 						else if (!(glyph is TableGlyph) && glyph.TextType != TextType.NewLine)
 						{
 							FontMetrics fontMetrics = (glyph.Subscript || glyph.Superscript) ? this.Fonts[glyph.FontIndex].ChildFont : this.Fonts[glyph.FontIndex].BaseFont;
-							int num9 = lineMetrics.Ascent - fontMetrics.Ascent;
+							int yOffset = lineMetrics.Ascent - fontMetrics.Ascent;
 							if (glyph.Subscript)
 							{
 								// Subscript glyphs use the smaller child font, dropped by the
 								// difference in descents. Superscript is raised by the difference
 								// in ascents.
-								num9 += this.Fonts[glyph.FontIndex].BaseFont.Descent - this.Fonts[glyph.FontIndex].ChildFont.Descent;
+								yOffset += this.Fonts[glyph.FontIndex].BaseFont.Descent - this.Fonts[glyph.FontIndex].ChildFont.Descent;
 							}
 							else if (glyph.Superscript)
 							{
-								num9 -= this.Fonts[glyph.FontIndex].BaseFont.Ascent - this.Fonts[glyph.FontIndex].ChildFont.Ascent;
+								yOffset -= this.Fonts[glyph.FontIndex].BaseFont.Ascent - this.Fonts[glyph.FontIndex].ChildFont.Ascent;
 							}
-							glyph.Y += num9;
+							glyph.Y += yOffset;
 						}
 						glyph.UpdateCoordinates();
-						j += glyph.VisibleWidth;
+						glyphX += glyph.VisibleWidth;
 					}
 				}
 			}
