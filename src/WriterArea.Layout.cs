@@ -373,20 +373,20 @@ namespace WriterManager
 		/// </summary>
 		private int GetGlyphFromPoint(float x, float y)
 		{
-			int num = this.Lines.Count - 1;
-			int num2 = this.LineGapPx / 2;
-			while (num > 0 && this.Lines[num].Y - num2 >= y)
+			int lineIndex = this.Lines.Count - 1;
+			int halfGap = this.LineGapPx / 2;
+			while (lineIndex > 0 && this.Lines[lineIndex].Y - halfGap >= y)
 			{
-				num--;
+				lineIndex--;
 			}
 			// This adds 1 px to x, matching the 1 px offset used for embedded objects.
 			x -= -1f;
-			if (this.Lines[num].FirstGlyph == this.Lines[num].LastGlyph)
+			if (this.Lines[lineIndex].FirstGlyph == this.Lines[lineIndex].LastGlyph)
 			{
-				return this.Lines[num].FirstGlyph;
+				return this.Lines[lineIndex].FirstGlyph;
 			}
 			int i;
-			for (i = this.Lines[num].FirstVisibleGlyph; i < this.Lines[num].LastVisibleGlyph; i++)
+			for (i = this.Lines[lineIndex].FirstVisibleGlyph; i < this.Lines[lineIndex].LastVisibleGlyph; i++)
 			{
 				// Returns the first glyph whose right edge is past x. Points past the end stop at
 				// LastVisibleGlyph.
@@ -413,13 +413,13 @@ namespace WriterManager
 		/// </summary>
 		internal int GetColorIndex(Color color)
 		{
-			int num = this.Colors.IndexOf(color);
-			if (num == -1)
+			int index = this.Colors.IndexOf(color);
+			if (index == -1)
 			{
-				num = this.Colors.Count;
+				index = this.Colors.Count;
 				this.Colors.Add(color);
 			}
-			return num;
+			return index;
 		}
 
 		/// <summary>
@@ -428,13 +428,13 @@ namespace WriterManager
 		/// </summary>
 		private int GetFontIndex(string fontFamily, float sizeInPoints, Features fontStyle)
 		{
-			int num = this.Fonts.FindIndex((WFont x) => x.FamilyName.Equals(fontFamily) && x.SizeInPoints == sizeInPoints && x.FontStyle == fontStyle);
-			if (num < 0)
+			int index = this.Fonts.FindIndex((WFont x) => x.FamilyName.Equals(fontFamily) && x.SizeInPoints == sizeInPoints && x.FontStyle == fontStyle);
+			if (index < 0)
 			{
-				num = this.Fonts.Count;
+				index = this.Fonts.Count;
 				this.Fonts.Add(new WFont(fontFamily, sizeInPoints, fontStyle, true));
 			}
-			return num;
+			return index;
 		}
 
 		/// <summary>
