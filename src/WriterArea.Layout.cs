@@ -579,16 +579,16 @@ namespace WriterManager
 				this.OnTextChanged(new WriterArea.WriterAreaEventArgs("ListFontFamily"));
 				return;
 			}
-			int num = this.SelectionStart;
-			int num2 = this.SelectionEnd;
-			int num3 = this.SelectionLength;
+			int min = this.SelectionStart;
+			int max = this.SelectionEnd;
+			int length = this.SelectionLength;
 			if (this.SelectionLength == 0)
 			{
-				this.GetWordBounds(this.Caret.Index, ref num, ref num2, ref num3);
+				this.GetWordBounds(this.Caret.Index, ref min, ref max, ref length);
 			}
 			// With no selection and no word under the caret, only the caret template changes, so
 			// the next typed text uses the new font.
-			if (num3 == 0)
+			if (length == 0)
 			{
 				WFont wFont = this.Fonts[this.Caret.Template.FontIndex];
 				if (!wFont.FamilyName.Equals(fontFamily))
@@ -613,9 +613,9 @@ namespace WriterManager
 			{
 				// A focused formula takes the font itself and is repainted. Its text glyph keeps
 				// its font index.
-				if (this.ObjectFocused == num && this.Glyphs[num] is MathGlyph)
+				if (this.ObjectFocused == min && this.Glyphs[min] is MathGlyph)
 				{
-					MathRegion mathRegion = ((MathGlyph)this.Glyphs[num]).MathRegion;
+					MathRegion mathRegion = ((MathGlyph)this.Glyphs[min]).MathRegion;
 					if (mathRegion.Font.FontFamily.Name != fontFamily)
 					{
 						mathRegion.Font = new FontInfo(fontFamily, mathRegion.Font.Size, mathRegion.Font.Style);
@@ -624,19 +624,19 @@ namespace WriterManager
 				}
 				else
 				{
-					for (int i = num; i < num2; i++)
+					for (int i = min; i < max; i++)
 					{
-						WFont wFont2 = this.Fonts[this.Glyphs[i].FontIndex];
-						if (!wFont2.FamilyName.Equals(fontFamily))
+						WFont glyphFont = this.Fonts[this.Glyphs[i].FontIndex];
+						if (!glyphFont.FamilyName.Equals(fontFamily))
 						{
-							this.Glyphs[i].FontIndex = this.GetFontIndex(fontFamily, wFont2.SizeInPoints, wFont2.FontStyle);
+							this.Glyphs[i].FontIndex = this.GetFontIndex(fontFamily, glyphFont.SizeInPoints, glyphFont.FontStyle);
 						}
 					}
 				}
 				this.UpdateTemplateStyle();
 				// Glyph widths must be measured before paragraphs are laid out again.
-				this.UpdateGlyphsSizes(num, num2);
-				this.UpdateParagraphs(num, num2);
+				this.UpdateGlyphsSizes(min, max);
+				this.UpdateParagraphs(min, max);
 			}
 			this.OnTextChanged(new WriterArea.WriterAreaEventArgs("FontFamily"));
 		}
@@ -655,14 +655,14 @@ namespace WriterManager
 				this.OnTextChanged(new WriterArea.WriterAreaEventArgs("ListFontSize"));
 				return;
 			}
-			int num = this.SelectionStart;
-			int num2 = this.SelectionEnd;
-			int num3 = this.SelectionLength;
+			int min = this.SelectionStart;
+			int max = this.SelectionEnd;
+			int length = this.SelectionLength;
 			if (this.SelectionLength == 0)
 			{
-				this.GetWordBounds(this.Caret.Index, ref num, ref num2, ref num3);
+				this.GetWordBounds(this.Caret.Index, ref min, ref max, ref length);
 			}
-			if (num3 == 0)
+			if (length == 0)
 			{
 				WFont wFont = this.Fonts[this.Caret.Template.FontIndex];
 				if (wFont.SizeInPoints != sizeInPoints)
@@ -681,9 +681,9 @@ namespace WriterManager
 			}
 			else
 			{
-				if (this.ObjectFocused == num && this.Glyphs[num] is MathGlyph)
+				if (this.ObjectFocused == min && this.Glyphs[min] is MathGlyph)
 				{
-					MathRegion mathRegion = ((MathGlyph)this.Glyphs[num]).MathRegion;
+					MathRegion mathRegion = ((MathGlyph)this.Glyphs[min]).MathRegion;
 					if (mathRegion.Font.Size != sizeInPoints)
 					{
 						mathRegion.Font = new FontInfo(mathRegion.Font.FontFamily.Name, sizeInPoints, mathRegion.Font.Style);
@@ -692,18 +692,18 @@ namespace WriterManager
 				}
 				else
 				{
-					for (int i = num; i < num2; i++)
+					for (int i = min; i < max; i++)
 					{
-						WFont wFont2 = this.Fonts[this.Glyphs[i].FontIndex];
-						if (wFont2.SizeInPoints != sizeInPoints)
+						WFont glyphFont = this.Fonts[this.Glyphs[i].FontIndex];
+						if (glyphFont.SizeInPoints != sizeInPoints)
 						{
-							this.Glyphs[i].FontIndex = this.GetFontIndex(wFont2.FamilyName, sizeInPoints, wFont2.FontStyle);
+							this.Glyphs[i].FontIndex = this.GetFontIndex(glyphFont.FamilyName, sizeInPoints, glyphFont.FontStyle);
 						}
 					}
 				}
 				this.UpdateTemplateStyle();
-				this.UpdateGlyphsSizes(num, num2);
-				this.UpdateParagraphs(num, num2);
+				this.UpdateGlyphsSizes(min, max);
+				this.UpdateParagraphs(min, max);
 			}
 			this.OnTextChanged(new WriterArea.WriterAreaEventArgs("FontSize"));
 		}
@@ -763,28 +763,28 @@ namespace WriterManager
 			{
 				if ((fontStyle & Features.FontStyle) != Features.None)
 				{
-					Features fontStyle2 = this.Fonts[this.Caret.Template.FontIndex].FontStyle;
+					Features templateFontStyle = this.Fonts[this.Caret.Template.FontIndex].FontStyle;
 					if ((fontStyle & Features.Bold) == Features.Bold)
 					{
-						fontStyle2 ^= Features.Bold;
+						templateFontStyle ^= Features.Bold;
 					}
 					else if ((fontStyle & Features.Italic) == Features.Italic)
 					{
-						fontStyle2 ^= Features.Italic;
+						templateFontStyle ^= Features.Italic;
 					}
 					else if ((fontStyle & Features.Underline) == Features.Underline)
 					{
-						fontStyle2 ^= Features.Underline;
+						templateFontStyle ^= Features.Underline;
 					}
 					else if ((fontStyle & Features.Strikethrough) == Features.Strikethrough)
 					{
-						fontStyle2 ^= Features.Strikethrough;
+						templateFontStyle ^= Features.Strikethrough;
 					}
 					else if ((fontStyle & Features.Overline) == Features.Overline)
 					{
-						fontStyle2 ^= Features.Overline;
+						templateFontStyle ^= Features.Overline;
 					}
-					this.Caret.Template.FontIndex = this.GetFontIndex(this.Fonts[this.Caret.Template.FontIndex].FamilyName, this.Fonts[this.Caret.Template.FontIndex].SizeInPoints, fontStyle2);
+					this.Caret.Template.FontIndex = this.GetFontIndex(this.Fonts[this.Caret.Template.FontIndex].FamilyName, this.Fonts[this.Caret.Template.FontIndex].SizeInPoints, templateFontStyle);
 				}
 				else if ((fontStyle & Features.Subscript) == Features.Subscript)
 				{
@@ -797,14 +797,14 @@ namespace WriterManager
 					this.Caret.Template.Subscript = false;
 				}
 			}
-			int num = this.SelectionStart;
-			int num2 = this.SelectionEnd;
-			int num3 = this.SelectionLength;
+			int min = this.SelectionStart;
+			int max = this.SelectionEnd;
+			int length = this.SelectionLength;
 			if (this.SelectionLength == 0)
 			{
-				this.GetWordBounds(this.Caret.Index, ref num, ref num2, ref num3);
+				this.GetWordBounds(this.Caret.Index, ref min, ref max, ref length);
 			}
-			if (num3 == 0)
+			if (length == 0)
 			{
 				// With no selection only the template changes; an empty line's glyph also inherits
 				// it so its height follows.
@@ -815,9 +815,9 @@ namespace WriterManager
 				this.OnTextChanged(new WriterArea.WriterAreaEventArgs("CaretStyle"));
 				return;
 			}
-			if (this.ObjectFocused == num && this.Glyphs[num] is MathGlyph)
+			if (this.ObjectFocused == min && this.Glyphs[min] is MathGlyph)
 			{
-				MathRegion mathRegion = ((MathGlyph)this.Glyphs[num]).MathRegion;
+				MathRegion mathRegion = ((MathGlyph)this.Glyphs[min]).MathRegion;
 				FontfaceStyle fontfaceStyle = mathRegion.Font.Style;
 				if ((fontStyle & Features.Bold) == Features.Bold)
 				{
@@ -841,32 +841,32 @@ namespace WriterManager
 			else
 			{
 				WFont wFont = this.Fonts[this.Caret.Template.FontIndex];
-				for (int i = num; i < num2; i++)
+				for (int i = min; i < max; i++)
 				{
 					if ((fontStyle & Features.FontStyle) != Features.None)
 					{
-						Features fontStyle3 = this.Fonts[this.Glyphs[i].FontIndex].FontStyle;
+						Features glyphFontStyle = this.Fonts[this.Glyphs[i].FontIndex].FontStyle;
 						if ((fontStyle & Features.Bold) == Features.Bold)
 						{
-							fontStyle3 = (wFont.Bold ? (fontStyle3 | Features.Bold) : (fontStyle3 & ~Features.Bold));
+							glyphFontStyle = (wFont.Bold ? (glyphFontStyle | Features.Bold) : (glyphFontStyle & ~Features.Bold));
 						}
 						else if ((fontStyle & Features.Italic) == Features.Italic)
 						{
-							fontStyle3 = (wFont.Italic ? (fontStyle3 | Features.Italic) : (fontStyle3 & ~Features.Italic));
+							glyphFontStyle = (wFont.Italic ? (glyphFontStyle | Features.Italic) : (glyphFontStyle & ~Features.Italic));
 						}
 						else if ((fontStyle & Features.Underline) == Features.Underline)
 						{
-							fontStyle3 = (wFont.Underline ? (fontStyle3 | Features.Underline) : (fontStyle3 & ~Features.Underline));
+							glyphFontStyle = (wFont.Underline ? (glyphFontStyle | Features.Underline) : (glyphFontStyle & ~Features.Underline));
 						}
 						else if ((fontStyle & Features.Strikethrough) == Features.Strikethrough)
 						{
-							fontStyle3 = (wFont.Strikethrough ? (fontStyle3 | Features.Strikethrough) : (fontStyle3 & ~Features.Strikethrough));
+							glyphFontStyle = (wFont.Strikethrough ? (glyphFontStyle | Features.Strikethrough) : (glyphFontStyle & ~Features.Strikethrough));
 						}
 						else if ((fontStyle & Features.Overline) == Features.Overline)
 						{
-							fontStyle3 = (wFont.Overline ? (fontStyle3 | Features.Overline) : (fontStyle3 & ~Features.Overline));
+							glyphFontStyle = (wFont.Overline ? (glyphFontStyle | Features.Overline) : (glyphFontStyle & ~Features.Overline));
 						}
-						this.Glyphs[i].FontIndex = this.GetFontIndex(this.Fonts[this.Glyphs[i].FontIndex].FamilyName, this.Fonts[this.Glyphs[i].FontIndex].SizeInPoints, fontStyle3);
+						this.Glyphs[i].FontIndex = this.GetFontIndex(this.Fonts[this.Glyphs[i].FontIndex].FamilyName, this.Fonts[this.Glyphs[i].FontIndex].SizeInPoints, glyphFontStyle);
 					}
 					else if ((fontStyle & Features.Subscript) == Features.Subscript)
 					{
@@ -884,8 +884,8 @@ namespace WriterManager
 					}
 				}
 			}
-			this.UpdateGlyphsSizes(num, num2);
-			this.UpdateParagraphs(num, num2);
+			this.UpdateGlyphsSizes(min, max);
+			this.UpdateParagraphs(min, max);
 			this.OnTextChanged(new WriterArea.WriterAreaEventArgs("FontStyle"));
 		}
 	}
