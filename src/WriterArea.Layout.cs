@@ -496,19 +496,19 @@ namespace WriterManager
 				Features fontStyle = Features.None;
 				// The low bits of the math font style map to Bold 1, Italic 2, Underline 4 and
 				// Strikethrough 8.
-				if (((int)mathRegion.Font.Style & 1) == 1)
+				if (((int)mathRegion.Font.Style & (int)FontfaceStyle.Bold) == (int)FontfaceStyle.Bold)
 				{
 					fontStyle |= Features.Bold;
 				}
-				if (((int)mathRegion.Font.Style & 2) == 2)
+				if (((int)mathRegion.Font.Style & (int)FontfaceStyle.Italic) == (int)FontfaceStyle.Italic)
 				{
 					fontStyle |= Features.Italic;
 				}
-				if (((int)mathRegion.Font.Style & 4) == 4)
+				if (((int)mathRegion.Font.Style & (int)FontfaceStyle.Underline) == (int)FontfaceStyle.Underline)
 				{
 					fontStyle |= Features.Underline;
 				}
-				if (((int)mathRegion.Font.Style & 8) == 8)
+				if (((int)mathRegion.Font.Style & (int)FontfaceStyle.Strikethrough) == (int)FontfaceStyle.Strikethrough)
 				{
 					fontStyle |= Features.Strikethrough;
 				}
@@ -821,19 +821,19 @@ namespace WriterManager
 				FontfaceStyle fontfaceStyle = mathRegion.Font.Style;
 				if ((fontStyle & Features.Bold) == Features.Bold)
 				{
-					fontfaceStyle = (((int)mathRegion.Font.Style & 1) == 1) ? (fontfaceStyle & ~FontfaceStyle.Bold) : (fontfaceStyle | FontfaceStyle.Bold);
+					fontfaceStyle = (((int)mathRegion.Font.Style & (int)FontfaceStyle.Bold) == (int)FontfaceStyle.Bold) ? (fontfaceStyle & ~FontfaceStyle.Bold) : (fontfaceStyle | FontfaceStyle.Bold);
 				}
 				else if ((fontStyle & Features.Italic) == Features.Italic)
 				{
-					fontfaceStyle = (((int)mathRegion.Font.Style & 2) == 2) ? (fontfaceStyle & ~FontfaceStyle.Italic) : (fontfaceStyle | FontfaceStyle.Italic);
+					fontfaceStyle = (((int)mathRegion.Font.Style & (int)FontfaceStyle.Italic) == (int)FontfaceStyle.Italic) ? (fontfaceStyle & ~FontfaceStyle.Italic) : (fontfaceStyle | FontfaceStyle.Italic);
 				}
 				else if ((fontStyle & Features.Underline) == Features.Underline)
 				{
-					fontfaceStyle = (((int)mathRegion.Font.Style & 4) == 4) ? (fontfaceStyle & ~FontfaceStyle.Underline) : (fontfaceStyle | FontfaceStyle.Underline);
+					fontfaceStyle = (((int)mathRegion.Font.Style & (int)FontfaceStyle.Underline) == (int)FontfaceStyle.Underline) ? (fontfaceStyle & ~FontfaceStyle.Underline) : (fontfaceStyle | FontfaceStyle.Underline);
 				}
 				else if ((fontStyle & Features.Strikethrough) == Features.Strikethrough)
 				{
-					fontfaceStyle = (((int)mathRegion.Font.Style & 8) == 8) ? (fontfaceStyle & ~FontfaceStyle.Strikethrough) : (fontfaceStyle | FontfaceStyle.Strikethrough);
+					fontfaceStyle = (((int)mathRegion.Font.Style & (int)FontfaceStyle.Strikethrough) == (int)FontfaceStyle.Strikethrough) ? (fontfaceStyle & ~FontfaceStyle.Strikethrough) : (fontfaceStyle | FontfaceStyle.Strikethrough);
 				}
 				mathRegion.Font = new FontInfo(mathRegion.Font, fontfaceStyle);
 				mathRegion.PrePainter();
