@@ -679,7 +679,7 @@ namespace WriterManager
 
             // Nudge of -1 or -2 px, applied only when the area holds just its terminator; it
             // depends on whether the template font is below 20 pt.
-            int dy = this.Glyphs.Count > 1 ? 0 : (Fonts[Caret.Template.FontIndex].SizeInPoints < 20 ? -1 : -2);
+            int dx = this.Glyphs.Count > 1 ? 0 : (Fonts[Caret.Template.FontIndex].SizeInPoints < 20 ? -1 : -2);
 
             InnerSize = new Size(Width, Height);
 
@@ -698,7 +698,7 @@ namespace WriterManager
             // It is shown only while focused, through FullSize.
             TrailingWidth = Math.Max(0, TrailingWidth - Width);
 
-            Size baseSize = new Size(Width + Padding.Horizontal + Margin.Horizontal + dy, Height + Padding.Vertical + Margin.Vertical);
+            Size baseSize = new Size(Width + Padding.Horizontal + Margin.Horizontal + dx, Height + Padding.Vertical + Margin.Vertical);
             Size fullSize = new Size(baseSize.Width + TrailingWidth, baseSize.Height);
 
             // Unfocused areas are compared by base size and focused areas by full size, so
