@@ -85,16 +85,16 @@ namespace WriterManager
 				int firstVisibleGlyph = -1, lastVisibleGlyph = -1;
 				// lastVisibleGlyph is set before the right-edge test. So it can name the first
 				// glyph past the clip, even though that glyph is never added to visibleGlyphs.
-				for(int g2 = Lines[i].FirstGlyph; g2 <= Lines[i].LastGlyph; g2++)
+				for(int j = Lines[i].FirstGlyph; j <= Lines[i].LastGlyph; j++)
 				{
-					if(Glyphs[g2].VisibleRightBound < clip.X)
+					if(Glyphs[j].VisibleRightBound < clip.X)
 						continue;
 					if(firstVisibleGlyph == -1)
-						firstVisibleGlyph = g2;
-					lastVisibleGlyph = g2;
-					if(Glyphs[g2].VisibleLeftBound > right)
+						firstVisibleGlyph = j;
+					lastVisibleGlyph = j;
+					if(Glyphs[j].VisibleLeftBound > right)
 						break;
-					visibleGlyphs.Add(g2);
+					visibleGlyphs.Add(j);
 				}
 				if(firstVisibleGlyph > -1)
 				{
@@ -146,13 +146,13 @@ namespace WriterManager
 					continue;
 				float y = Lines[i].Y + Lines[i].Height;
 				float left = WriterEnvironment.PointsToPixels(paragraph.Indent);
-				float right2 = InnerSize.Width;
+				float separatorRight = InnerSize.Width;
 				using(Pen p = new Pen(Color.Black, paragraph.SeparatorThickness))
 				{
 					if(paragraph.SeparatorStyle == BorderStyles.Dotted)
 					{
 						p.DashStyle = DashStyle.Dot;
-						left -= 0.5f; right2 -= 0.5f;
+						left -= 0.5f; separatorRight -= 0.5f;
 					}
 					else
 						p.DashStyle = DashStyle.Solid;
@@ -161,10 +161,10 @@ namespace WriterManager
 					// the same shift, upward.
 					if(p.Width % 2 == 0)
 						y += .5f;
-					g.DrawLine(p, left, y, right2, y);
+					g.DrawLine(p, left, y, separatorRight, y);
 					// A double separator is a second line 2 px below the first.
 					if(paragraph.SeparatorStyle == BorderStyles.Double)
-						g.DrawLine(p, left, y + 2, right2, y + 2);
+						g.DrawLine(p, left, y + 2, separatorRight, y + 2);
 				}
 			}
 			for(int i = firstVisibleLine; i <= lastVisibleLine; i++)
@@ -214,9 +214,9 @@ namespace WriterManager
 				}
 				else if(Glyphs[index] is ChildRegionGlyph)
 				{
-					var aux = (ChildRegionGlyph)Glyphs[index];
-					if(string.IsNullOrEmpty(aux.ChildID))
-						g.FillRectangle(Brushes.Red, aux.X, aux.Y, aux.Width + 1, aux.Height + 1);
+					var childGlyph = (ChildRegionGlyph)Glyphs[index];
+					if(string.IsNullOrEmpty(childGlyph.ChildID))
+						g.FillRectangle(Brushes.Red, childGlyph.X, childGlyph.Y, childGlyph.Width + 1, childGlyph.Height + 1);
 				}
 				else if(Glyphs[index] is FieldGlyph)
 				{
@@ -417,26 +417,26 @@ namespace WriterManager
 			if(focused || RotationAngle == 0)
 			{
 				// TextCenter is the centre of the inner text area. It differs from the box centre
-				// c2 when the margins or paddings are unequal.
-				PointF c = new PointF(Margin.Left + Padding.Left + InnerSize.Width / 2f, Margin.Top + Padding.Top + InnerSize.Height / 2f);
-				PointF c2 = new PointF(BaseSize.Width / 2f, BaseSize.Height / 2f);
+				// boxCenter when the margins or paddings are unequal.
+				PointF textCenter = new PointF(Margin.Left + Padding.Left + InnerSize.Width / 2f, Margin.Top + Padding.Top + InnerSize.Height / 2f);
+				PointF boxCenter = new PointF(BaseSize.Width / 2f, BaseSize.Height / 2f);
 				Handles.Add(DockPoint.TopLeft, new PointF(0f, 0f));
-				Handles.Add(DockPoint.TopCenter, new PointF(c2.X, 0f));
+				Handles.Add(DockPoint.TopCenter, new PointF(boxCenter.X, 0f));
 				Handles.Add(DockPoint.TopRight, new PointF(BaseSize.Width, 0f));
-				Handles.Add(DockPoint.MiddleLeft, new PointF(0f, c2.Y));
-				Handles.Add(DockPoint.TextCenter, c);
-				Handles.Add(DockPoint.MiddleRight, new PointF(BaseSize.Width, c2.Y));
+				Handles.Add(DockPoint.MiddleLeft, new PointF(0f, boxCenter.Y));
+				Handles.Add(DockPoint.TextCenter, textCenter);
+				Handles.Add(DockPoint.MiddleRight, new PointF(BaseSize.Width, boxCenter.Y));
 				Handles.Add(DockPoint.BottomLeft, new PointF(0f, BaseSize.Height));
-				Handles.Add(DockPoint.BottomCenter, new PointF(c2.X, BaseSize.Height));
+				Handles.Add(DockPoint.BottomCenter, new PointF(boxCenter.X, BaseSize.Height));
 				Handles.Add(DockPoint.BottomRight, new PointF(BaseSize.Width, BaseSize.Height));
 				Handles.Add(DockPoint.TopLeftBoundingBox, new PointF(0f, 0f));
-				Handles.Add(DockPoint.TopCenterBoundingBox, new PointF(c2.X, 0f));
+				Handles.Add(DockPoint.TopCenterBoundingBox, new PointF(boxCenter.X, 0f));
 				Handles.Add(DockPoint.TopRightBoundingBox, new PointF(BaseSize.Width, 0f));
-				Handles.Add(DockPoint.MiddleLeftBoundingBox, new PointF(0f, c2.Y));
-				Handles.Add(DockPoint.CenterBoundingBox, c2);
-				Handles.Add(DockPoint.MiddleRightBoundingBox, new PointF(BaseSize.Width, c2.Y));
+				Handles.Add(DockPoint.MiddleLeftBoundingBox, new PointF(0f, boxCenter.Y));
+				Handles.Add(DockPoint.CenterBoundingBox, boxCenter);
+				Handles.Add(DockPoint.MiddleRightBoundingBox, new PointF(BaseSize.Width, boxCenter.Y));
 				Handles.Add(DockPoint.BottomLeftBoundingBox, new PointF(0f, BaseSize.Height));
-				Handles.Add(DockPoint.BottomCenterBoundingBox, new PointF(c2.X, BaseSize.Height));
+				Handles.Add(DockPoint.BottomCenterBoundingBox, new PointF(boxCenter.X, BaseSize.Height));
 				Handles.Add(DockPoint.BottomRightBoundingBox, new PointF(BaseSize.Width, BaseSize.Height));
 				// A focused block reports its full size, an unfocused one its base size.
 				if(focused)
@@ -447,8 +447,8 @@ namespace WriterManager
 			else
 			{
 				// The angle is in degrees and is turned into radians for Cos and Sin.
-				double aux = RotationAngle * Math.PI / 180f;
-				float cos = (float)Math.Cos(aux), sin = (float)Math.Sin(aux);
+				double radians = RotationAngle * Math.PI / 180f;
+				float cos = (float)Math.Cos(radians), sin = (float)Math.Sin(radians);
 				PointF topLeft = new PointF(0, 0);
 				// Corners rotate about the top-left. At 90°, corner (w, h) maps to (-h, w).
 				PointF bottomRight = Rotate(BaseSize.Width, BaseSize.Height, cos, sin);
