@@ -458,9 +458,9 @@ namespace WriterManager
 				// The bounding box spans all four rotated corners. The shift moves its minimum to
 				// the origin, so all handles are non-negative.
 				SizeF size = GetBoundsSize(GetBoundsSize(topLeft, bottomRight), GetBoundsSize(topRight, bottomLeft));
-				int newHeight = (int)Math.Round((double)size.Height);
-				int newWidth = (int)Math.Round((double)size.Width);
-				PointF shift = new PointF((float)Math.Min(topLeft.X, Math.Min(topRight.X, Math.Min(bottomLeft.X, bottomRight.X))), (float)Math.Min(topLeft.Y, Math.Min(topRight.Y, Math.Min(bottomLeft.Y, bottomRight.Y))));
+				int newHeight = (int)Math.Round(size.Height);
+				int newWidth = (int)Math.Round(size.Width);
+				PointF shift = new PointF(Math.Min(topLeft.X, Math.Min(topRight.X, Math.Min(bottomLeft.X, bottomRight.X))), Math.Min(topLeft.Y, Math.Min(topRight.Y, Math.Min(bottomLeft.Y, bottomRight.Y))));
 				PointF newCenter = new PointF(newWidth / 2f, newHeight / 2f);
 				topLeft = Difference(topLeft, shift);
 				bottomRight = Difference(bottomRight, shift);
