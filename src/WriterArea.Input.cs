@@ -947,14 +947,14 @@ namespace WriterManager
 
             // The list marker state from before the click is kept, because format copying below
             // needs the old marker's style.
-            ListNode lni = ActiveListItem;
-            bool ba = IsListBranchActive;
+            ListNode previousListItem = ActiveListItem;
+            bool wasBranchActive = IsListBranchActive;
 
             MoveCaretToPoint(x, y);
 
-            // The caret index after the move is kept as gj. The drag check below compares it with
+            // The caret index after the move is kept as caretIndex. The drag check below compares it with
             // the selection.
-            int gj = this.Caret.Index;
+            int caretIndex = this.Caret.Index;
             // Check to see if marker was selected
             LineMetrics cl = Lines[this.Caret.Line];
             // Markers are only tested when the click lands left of the line's first visible glyph
@@ -991,13 +991,13 @@ namespace WriterManager
                         IsListBranchActive = false;
                     }
                     // Apply style of active list item
-                    if (CopyFormat && lni != null)
+                    if (CopyFormat && previousListItem != null)
                     {
                         // The source style is cloned whole for a single active item, or from its
                         // context for an active branch. It is also cloned again as its own
                         // context, so later edits do not reach the source list.
-                        ListMarkerStyle mrk = !ba ? lni.Style.Clone() : lni.Style.Context.Clone();
-                        if (!ba)
+                        ListMarkerStyle mrk = !wasBranchActive ? previousListItem.Style.Clone() : previousListItem.Style.Context.Clone();
+                        if (!wasBranchActive)
                         {
                             mrk.RemoveContext();
                         }
@@ -1010,11 +1010,11 @@ namespace WriterManager
                         {
                             // With a whole branch active, every sibling that is attached to a
                             // paragraph gets its own copy of the style.
-                            foreach (ListNode ln3 in ln.Parent.Children)
+                            foreach (ListNode sibling in ln.Parent.Children)
                             {
-                                if (ln3.ParagraphIndex > -1)
+                                if (sibling.ParagraphIndex > -1)
                                 {
-                                    ln3.Style = mrk.Clone();
+                                    sibling.Style = mrk.Clone();
                                 }
                             }
                         }
@@ -1044,37 +1044,37 @@ namespace WriterManager
             IsListBranchActive = false;
 
             // Intialize Object selection
-            int gf = this.ObjectFocused;
-            // gi is the glyph under the point and is used to hit-test objects. It may differ from
-            // the caret index gj.
-            int gi = GetGlyphFromPoint(x, y);
+            int previousObjectFocused = this.ObjectFocused;
+            // glyphAtPoint is the glyph under the point and is used to hit-test objects. It may differ from
+            // caretIndex.
+            int glyphAtPoint = GetGlyphFromPoint(x, y);
             // Reset object selection
             int foHandle = -1;
 
             // Check for math - this will handle when a MathGlyph exists in the specified index and if the mouse location exists where there is a MathGlyph
-            if (Glyphs[gi] is MathGlyph)
+            if (Glyphs[glyphAtPoint] is MathGlyph)
             {
-                MathRegion mr = ((MathGlyph)Glyphs[gi]).MathRegion;
+                MathRegion mr = ((MathGlyph)Glyphs[glyphAtPoint]).MathRegion;
                 // Inverse of the main mathglyph drawing bounding box
-                System.Drawing.Rectangle mrbb = new System.Drawing.Rectangle(Glyphs[gi].X + 1, Glyphs[gi].Y, mr.BaseSize.Width - 4, mr.BaseSize.Height - 4);
-                // If new index (gi) has a math glyph and contains the mouse's coordinates, set the object focused index
+                System.Drawing.Rectangle mrbb = new System.Drawing.Rectangle(Glyphs[glyphAtPoint].X + 1, Glyphs[glyphAtPoint].Y, mr.BaseSize.Width - 4, mr.BaseSize.Height - 4);
+                // If new index (glyphAtPoint) has a math glyph and contains the mouse's coordinates, set the object focused index
                 if (mrbb.Contains((int)x, (int)y))
                 {
-                    foHandle = gi;
+                    foHandle = glyphAtPoint;
                 }
             }
-            else if (Glyphs[gi] is FieldGlyph)
+            else if (Glyphs[glyphAtPoint] is FieldGlyph)
             {
                 // The hit box is widened by one pixel all round, so clicks on a field's edge still
                 // focus it.
-                System.Drawing.Rectangle fgrb = new System.Drawing.Rectangle(Glyphs[gi].X - 1, Glyphs[gi].Y - 1, Glyphs[gi].Width + 2, Glyphs[gi].Height + 2);
+                System.Drawing.Rectangle fgrb = new System.Drawing.Rectangle(Glyphs[glyphAtPoint].X - 1, Glyphs[glyphAtPoint].Y - 1, Glyphs[glyphAtPoint].Width + 2, Glyphs[glyphAtPoint].Height + 2);
                 if (fgrb.Contains((int)x, (int)y))
                 {
-                    foHandle = gi;
+                    foHandle = glyphAtPoint;
                 }
             }
             // Break double-click task if we're clicking off math
-            if (gf != -1 && foHandle != gf)
+            if (previousObjectFocused != -1 && foHandle != previousObjectFocused)
             {
                 DoubleClick.Stop();
                 SelectNone();
@@ -1121,7 +1121,7 @@ namespace WriterManager
                         FieldDialog();
                         SelectNone();
                         // After a field dialog, the caret goes just past the field.
-                        this.Caret.Index = gi + 1;
+                        this.Caret.Index = glyphAtPoint + 1;
                     }
                     DragText = false;
                     MouseDown = false;
@@ -1168,10 +1168,10 @@ namespace WriterManager
                     // The clicked object is selected alone unless it is inside an existing
                     // selection, so a drag can move the whole selection. A second click on the
                     // same object always selects it alone.
-                    if (SelectionLength == 0 || gf == foHandle || gi < SelectionStart || gi >= SelectionEnd)
+                    if (SelectionLength == 0 || previousObjectFocused == foHandle || glyphAtPoint < SelectionStart || glyphAtPoint >= SelectionEnd)
                     {
-                        SelectionStart = gi;
-                        SelectionEnd = gi + 1;
+                        SelectionStart = glyphAtPoint;
+                        SelectionEnd = glyphAtPoint + 1;
                         this.Caret.Index = SelectionEnd; // Setting the Pivot to the New Index only causes "reverse" selection
                         SelectionLength = 1;
                         HideSelection = true; // Hide the Selection markers
@@ -1179,19 +1179,19 @@ namespace WriterManager
                 }// Run the text box click
                 else
                 {
-                    if (gf != -1)
+                    if (previousObjectFocused != -1)
                     {
                         SelectNone();
                     }
                     // Hyper link intialization for the mouse down event
-                    if (focused && !Glyphs[gi].IsObject && HoverLink < 0 && Hyperlinks.Count > 0 && gi != Lines[Glyphs[gi].Line].LastGlyph)
+                    if (focused && !Glyphs[glyphAtPoint].IsObject && HoverLink < 0 && Hyperlinks.Count > 0 && glyphAtPoint != Lines[Glyphs[glyphAtPoint].Line].LastGlyph)
                     {
-                        HoverLink = Glyphs[gi].LinkIndex;
+                        HoverLink = Glyphs[glyphAtPoint].LinkIndex;
                     }
 
                     // A click inside the selection starts a text drag instead of resetting the
                     // pivot.
-                    if (SelectionLength != 0 && gj >= SelectionStart && gj <= SelectionEnd)
+                    if (SelectionLength != 0 && caretIndex >= SelectionStart && caretIndex <= SelectionEnd)
                     {
                         DragText = true;
                     }
