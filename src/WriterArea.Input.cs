@@ -82,7 +82,7 @@ namespace WriterManager
             // Write Area
 
             // Trigger mouse-over which breaks when clicking within link
-            if (e.KeyCode == 17) // Control key
+            if (e.KeyCode == (int)InputKeys.ControlKey) // Control key
             {
                 // Pressing Control refreshes the mouse cursor so that hovering over a link shows
                 // the right pointer without moving the mouse.
@@ -899,7 +899,7 @@ namespace WriterManager
             // The caret starts blinking again, after a key press kept it steady.
             Caret.Blink.Start();
             // Control key fix to hide the math border whenever this key is released
-            if (e.KeyCode == 17) // Control key
+            if (e.KeyCode == (int)InputKeys.ControlKey) // Control key
             {
                 ForceCursorChange();
             }
