@@ -59,10 +59,10 @@ namespace WriterManager
 
             var openTagsStack = new Stack<string>();
             var textContent = new StringBuilder();
-            // currentGlyph is a default glyph with link -1, font 0 and colour 0. It is the
+            // defaultGlyph is a default glyph with link -1, font 0 and colour 0. It is the
             // baseline that every run is compared against, and prevGlyph is reset to a clone of it
             // at each line break, because all tags are closed there.
-            var currentGlyph = new Glyph("", 0, 0, 1, Alignments, Paragraphs[GetParagraphIndex(start)]);
+            var defaultGlyph = new Glyph("", 0, 0, 1, Alignments, Paragraphs[GetParagraphIndex(start)]);
 
             #region Current paragraph alignment
 
@@ -103,7 +103,7 @@ namespace WriterManager
 
             #endregion
 
-            Glyph prevGlyph = currentGlyph.Clone();
+            Glyph prevGlyph = defaultGlyph.Clone();
 
             // "wp" is a sentinel on the tag stack that marks the start of a line. A newline pops
             // tags down to it and emits <br/>, and the final closing loop skips it so it produces
@@ -142,60 +142,58 @@ namespace WriterManager
 
                     spacesLength = 0;
 
-                    prevGlyph = currentGlyph.Clone();
+                    prevGlyph = defaultGlyph.Clone();
                     continue;
                 }
 
                 #region Styles processing
 
-                // List of start-tags, that must be processed on the current glyph
-                List<string> stags = new List<string>();
+                // List of end-tags, that must be processed on the current glyph
+                List<string> tagsToClose = new List<string>();
 
-                // List of end-tags, that must be processed on the next glyph
-                List<string> etags = new List<string>();
+                // List of start-tags, that must be processed on the next glyph
+                List<string> tagsToOpen = new List<string>();
                 
-                // The names stags and etags are reversed from what they do here. stags holds tags
-                // to close before the current glyph, so it is filled from prevGlyph's state. etags
-                // holds tags to open, so it is filled from the current glyph's state.
+                // tagsToClose holds tags to close before the current glyph, so it is filled from
+                // prevGlyph's state. tagsToOpen holds tags to open, so it is filled from the current
+                // glyph's state.
                 if (Glyphs[n].LinkIndex != prevGlyph.LinkIndex) {
                     if (prevGlyph.LinkIndex != -1) {
-                        string linkEnd = string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", HttpUtility.HtmlAttributeEncode(Hyperlinks[prevGlyph.LinkIndex]));
-                        stags.Add(linkEnd);
+                        tagsToClose.Add(string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", HttpUtility.HtmlAttributeEncode(Hyperlinks[prevGlyph.LinkIndex])));
                     }
 
                     if (Glyphs[n].LinkIndex != -1) {
-                        string linkStart = string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", HttpUtility.HtmlAttributeEncode(Hyperlinks[Glyphs[n].LinkIndex]));
-                        etags.Add(linkStart);
+                        tagsToOpen.Add(string.Format("link href=\"{0}\" title=\"{0}\" popup=\"false\"", HttpUtility.HtmlAttributeEncode(Hyperlinks[Glyphs[n].LinkIndex])));
                     }
                 }
 
                 // Sub/sup tags are emitted only when the base glyph is not itself
                 // sub/superscripted. In that case the baseline inlineAttr block below handles the
                 // change instead.
-                if (Glyphs[n].Subscript != prevGlyph.Subscript && !currentGlyph.Subscript) {
+                if (Glyphs[n].Subscript != prevGlyph.Subscript && !defaultGlyph.Subscript) {
                     if (prevGlyph.Subscript)
-                        stags.Add("sub");
+                        tagsToClose.Add("sub");
                     else
-                        etags.Add("sub");
+                        tagsToOpen.Add("sub");
                 }
 
-                if (Glyphs[n].Superscript != prevGlyph.Superscript && !currentGlyph.Superscript) {
+                if (Glyphs[n].Superscript != prevGlyph.Superscript && !defaultGlyph.Superscript) {
                     if (prevGlyph.Superscript)
-                        stags.Add("sup");
+                        tagsToClose.Add("sup");
                     else
-                        etags.Add("sup");
+                        tagsToOpen.Add("sup");
                 }
 
                 // When the default glyph is shifted, a return to normal text is expressed as an
                 // explicit vertical-align="baseline" span, not by closing a tag.
-                if (currentGlyph.Subscript || currentGlyph.Superscript) {
-                    bool c1 = !prevGlyph.Subscript && !prevGlyph.Superscript;
-                    bool c2 = !Glyphs[n].Subscript && !Glyphs[n].Superscript;
-                    if (c1 != c2) {
-                        if (c2)
-                            etags.Add("inlineAttr vertical-align=\"baseline\"");
+                if (defaultGlyph.Subscript || defaultGlyph.Superscript) {
+                    bool prevOnBaseline = !prevGlyph.Subscript && !prevGlyph.Superscript;
+                    bool curOnBaseline = !Glyphs[n].Subscript && !Glyphs[n].Superscript;
+                    if (prevOnBaseline != curOnBaseline) {
+                        if (curOnBaseline)
+                            tagsToOpen.Add("inlineAttr vertical-align=\"baseline\"");
                         else
-                            stags.Add("inlineAttr vertical-align=\"baseline\"");
+                            tagsToClose.Add("inlineAttr vertical-align=\"baseline\"");
                     }
                 }
                                 
@@ -207,28 +205,24 @@ namespace WriterManager
                         // Font 0 is the region default. Family and size tags are written only for
                         // runs that differ from it, so default text carries no <f> wrapper.
                         if (!prevFont.FamilyName.Equals(Fonts[0].FamilyName)) {
-                            string codeStart = string.Format("f family=\"{0}\" charset=\"0\"", prevFont.FamilyName);
-                            stags.Add(codeStart);
+                            tagsToClose.Add(string.Format("f family=\"{0}\" charset=\"0\"", prevFont.FamilyName));
                         }
 
                         if (!curFont.FamilyName.Equals(Fonts[0].FamilyName)) {
-                            string codeEnd = string.Format("f family=\"{0}\" charset=\"0\"", curFont.FamilyName);
-                            etags.Add(codeEnd);
+                            tagsToOpen.Add(string.Format("f family=\"{0}\" charset=\"0\"", curFont.FamilyName));
                         }
                     }
 
                     // Sizes are compared after rounding to whole points. For example, 10.4pt and
                     // 9.6pt both become 10, so no size tag is emitted between them.
-                    int size = (int)Math.Round(prevFont.SizeInPoints), currSize = (int)Math.Round(curFont.SizeInPoints);
-                    if (size != currSize) {
-                        if (size != Math.Round(Fonts[0].SizeInPoints)) {
-                            string codeStart = string.Format(CultureInfo.InvariantCulture, "f size=\"{0}\"", size);
-                            stags.Add(codeStart);
+                    int prevSize = (int)Math.Round(prevFont.SizeInPoints), currSize = (int)Math.Round(curFont.SizeInPoints);
+                    if (prevSize != currSize) {
+                        if (prevSize != Math.Round(Fonts[0].SizeInPoints)) {
+                            tagsToClose.Add(string.Format(CultureInfo.InvariantCulture, "f size=\"{0}\"", prevSize));
                         }
 
                         if (currSize != Math.Round(Fonts[0].SizeInPoints)) {
-                            string codeEnd = string.Format(CultureInfo.InvariantCulture, "f size=\"{0}\"", currSize);
-                            etags.Add(codeEnd);
+                            tagsToOpen.Add(string.Format(CultureInfo.InvariantCulture, "f size=\"{0}\"", currSize));
                         }
                     }
 
@@ -240,16 +234,16 @@ namespace WriterManager
                         if (Fonts[0].Bold) {
                             string code = "inlineAttr font-weight=\"normal\"";
                             if (curFont.Bold)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                         else {
                             string code = "b";
                             if (prevFont.Bold)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                     }
 
@@ -257,16 +251,16 @@ namespace WriterManager
                         if (Fonts[0].Italic) {
                             string code = "inlineAttr font-style=\"normal\"";
                             if (curFont.Italic)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                         else {
                             string code = "i";
                             if (prevFont.Italic)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                     }
 
@@ -274,16 +268,16 @@ namespace WriterManager
                         if (Fonts[0].Underline) {
                             string code = "inlineAttr underline=\"none\"";
                             if (curFont.Underline)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                         else {
                             string code = "u";
                             if (prevFont.Underline)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                     }
 
@@ -291,16 +285,16 @@ namespace WriterManager
                         if (Fonts[0].Strikethrough) {
                             string code = "inlineAttr line-through=\"false\"";
                             if (curFont.Strikethrough)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                         else {
                             string code = "so";
                             if (prevFont.Strikethrough)
-                                stags.Add(code);
+                                tagsToClose.Add(code);
                             else
-                                etags.Add(code);
+                                tagsToOpen.Add(code);
                         }
                     }
                 }
@@ -308,13 +302,11 @@ namespace WriterManager
                 if (Glyphs[n].ForeColorIndex != prevGlyph.ForeColorIndex) {
                     // Colour index 0 is the default colour and gets no <c> tag.
                     if (prevGlyph.ForeColorIndex != 0) {
-                        string code = string.Format("c val=\"{0}\"", SMath.Drawing.Graphics.ColorToWebColor(Colors[prevGlyph.ForeColorIndex]));
-                        stags.Add(code);
+                        tagsToClose.Add(string.Format("c val=\"{0}\"", SMath.Drawing.Graphics.ColorToWebColor(Colors[prevGlyph.ForeColorIndex])));
                     }
 
                     if (Glyphs[n].ForeColorIndex != 0) {
-                        string code = string.Format("c val=\"{0}\"", SMath.Drawing.Graphics.ColorToWebColor(Colors[Glyphs[n].ForeColorIndex]));
-                        etags.Add(code);
+                        tagsToOpen.Add(string.Format("c val=\"{0}\"", SMath.Drawing.Graphics.ColorToWebColor(Colors[Glyphs[n].ForeColorIndex])));
                     }
                 }
 
@@ -323,26 +315,26 @@ namespace WriterManager
                 #region Text processing
 
                 // Closing tags are inverted through the stack: every tag is popped until each tag
-                // in stags has been closed. A tag that is popped but is not in stags still applies
-                // to this glyph, so it is moved to etags and reopened below. This keeps the output
-                // properly nested.
-                if (stags.Count > 0)
+                // in tagsToClose has been closed. A tag that is popped but is not in tagsToClose
+                // still applies to this glyph, so it is moved to tagsToOpen and reopened below. This
+                // keeps the output properly nested.
+                if (tagsToClose.Count > 0)
                 {
-                    while (stags.Count > 0) {
+                    while (tagsToClose.Count > 0) {
                         string item = openTagsStack.Pop();
                         textContent.AppendFormat("</{0}>", item.Split(' ')[0]);
 
-                        int index = stags.IndexOf(item);
+                        int index = tagsToClose.IndexOf(item);
                         if (index > -1)
-                            stags.RemoveAt(index);
+                            tagsToClose.RemoveAt(index);
                         else
-                            etags.Add(item);
+                            tagsToOpen.Add(item);
                     }
                 }
 
-                if (etags.Count > 0)
+                if (tagsToOpen.Count > 0)
                 {
-                    foreach (string item in etags)
+                    foreach (string item in tagsToOpen)
                     {
                         textContent.AppendFormat("<{0}>", item);
                         openTagsStack.Push(item);
@@ -352,8 +344,7 @@ namespace WriterManager
                 // Handle MathRegion.
                 if (Glyphs[n] is MathGlyph)
                 {
-                    SMath.Controls.MathRegion region = (Glyphs[n] as MathGlyph).MathRegion;
-                    textContent.AppendFormat(CultureInfo.InvariantCulture, "{0}", HttpUtility.HtmlEncode(region.ToString()));
+                    textContent.AppendFormat(CultureInfo.InvariantCulture, "{0}", HttpUtility.HtmlEncode((Glyphs[n] as MathGlyph).MathRegion.ToString()));
                 }
                 else if (Glyphs[n] is FieldGlyph) {
                     textContent.Append(HttpUtility.HtmlEncode(Glyphs[n].Text));
