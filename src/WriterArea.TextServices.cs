@@ -43,7 +43,7 @@ namespace WriterManager
 
         #endregion
         
-        #region Serilization
+        #region Serialization
         private string ToXMCD(int start, int end, string styleName = "Normal")
         {
             WriterEnvironment.LogInfo("> ToXMCD");
