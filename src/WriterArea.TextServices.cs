@@ -494,7 +494,7 @@ namespace WriterManager
 
             int prevSelectionLength = SelectionLength;
             // The caret visibility is saved so it can be restored if the dialog is cancelled.
-            bool prevCare = Caret.Hide;
+            bool prevCaretHide = Caret.Hide;
 
             // With no selection, the word under the caret is selected for the dialog. If the
             // dialog is cancelled, that temporary selection is removed again.
@@ -523,7 +523,7 @@ namespace WriterManager
                     if (prevSelectionLength == 0)
                         SelectNone();
 
-                    Caret.Hide = prevCare;
+                    Caret.Hide = prevCaretHide;
                     OnCanvasChanged(new WriterAreaEventArgs("ThesaurusSkip"));
                 }
         }
@@ -836,14 +836,14 @@ namespace WriterManager
                         break;
                     }
 
-                    bool res = WriterEnvironment.IsHexDigit(this.Glyphs[i].Text[0]);
-                    if (length > 0 && !res)
+                    bool isHexDigit = WriterEnvironment.IsHexDigit(this.Glyphs[i].Text[0]);
+                    if (length > 0 && !isHexDigit)
                         break;
 
                     start = i;
                     length++;
 
-                    if (length == 1 && !res) {
+                    if (length == 1 && !isHexDigit) {
                         doReverse = false;
                         break;
                     }
@@ -910,14 +910,14 @@ namespace WriterManager
                         break;
                     }
 
-                    bool res = WriterEnvironment.IsDigit(this.Glyphs[i].Text[0]);
-                    if (length > 0 && !res)
+                    bool isDigit = WriterEnvironment.IsDigit(this.Glyphs[i].Text[0]);
+                    if (length > 0 && !isDigit)
                         break;
 
                     start = i;
                     length++;
 
-                    if (length == 1 && !res) {
+                    if (length == 1 && !isDigit) {
                         doReverse = false;
                         break;
                     }
