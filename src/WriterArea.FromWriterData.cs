@@ -177,12 +177,12 @@ namespace WriterManager
 						currentPara.TextIndent = style.TextIndent;
 						if (dictionary.ContainsKey("border-bottom"))
 						{
-							var splited = dictionary["border-bottom"].Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
+							var borderParts = dictionary["border-bottom"].Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
 							// Expects a border-bottom of the form thickness in px followed by a
 							// style name. With fewer than two space-separated parts the indexing
 							// throws, and an unknown style name makes Enum.Parse throw.
-							currentPara.SeparatorThickness = float.Parse(splited[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
-							currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), splited[1], true);
+							currentPara.SeparatorThickness = float.Parse(borderParts[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
+							currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), borderParts[1], true);
 						}
 
 						int fontIndex = fonts.FindIndex(x => x.FamilyName.Equals(style.FontFamily, StringComparison.OrdinalIgnoreCase) &&
@@ -300,9 +300,9 @@ namespace WriterManager
                         currentPara.TextIndent = style.TextIndent;
 					    if (dictionary.ContainsKey("border-bottom"))
 					    {
-					        var splited = dictionary["border-bottom"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-					        currentPara.SeparatorThickness = float.Parse(splited[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
-					        currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), splited[1], true);
+					        var borderParts = dictionary["border-bottom"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					        currentPara.SeparatorThickness = float.Parse(borderParts[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
+					        currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), borderParts[1], true);
 					    }
 
                         int fontIndex = fonts.FindIndex(x => x.FamilyName.Equals(style.FontFamily, StringComparison.OrdinalIgnoreCase) &&
