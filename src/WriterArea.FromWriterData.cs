@@ -237,13 +237,11 @@ namespace WriterManager
 
 					if (tag.StartsWith("ol", StringComparison.OrdinalIgnoreCase))
 					{
-						var style = new OrderedListStyle();
-						list.Style = style;
+						list.Style = new OrderedListStyle();
 					}
 					else
 					{
-						var style = new UnorderedListStyle();
-						list.Style = style;
+						list.Style = new UnorderedListStyle();
 					}
 					if (tagAttributes.ContainsKey("style"))
 					{
@@ -527,18 +525,14 @@ namespace WriterManager
 						int foreColorIndex = currentGlyph.ForeColorIndex;
 						if (dictionary.ContainsKey("color"))
 						{
-							Color textColor = ColorTranslator.FromHtml(dictionary["color"].Trim(new[] {' '}));
-							
-							foreColorIndex = GetColorIndex(textColor);
+							foreColorIndex = GetColorIndex(ColorTranslator.FromHtml(dictionary["color"].Trim(new[] {' '})));
 						}
 
 						// Get background color
 						int backColorIndex = currentGlyph.BackColorIndex;
 						if (dictionary.ContainsKey("background-color"))
 						{
-							Color highlightColor = ColorTranslator.FromHtml(dictionary["background-color"].Trim(new[] {' '}));
-							
-							backColorIndex = GetColorIndex(highlightColor);
+							backColorIndex = GetColorIndex(ColorTranslator.FromHtml(dictionary["background-color"].Trim(new[] {' '})));
 						}
 
 						// Get vertical alignment
@@ -787,8 +781,7 @@ namespace WriterManager
 						TextElementEnumerator myEnumerator = StringInfo.GetTextElementEnumerator(tagContent);
 						while (myEnumerator.MoveNext())
 						{
-							var text = myEnumerator.GetTextElement();
-							newGlyphs.Add(new Glyph(text, currentGlyph));
+							newGlyphs.Add(new Glyph(myEnumerator.GetTextElement(), currentGlyph));
 						}
 
 						glyphs.AddRange(newGlyphs);
