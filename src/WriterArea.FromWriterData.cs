@@ -177,12 +177,12 @@ namespace WriterManager
 						currentPara.TextIndent = style.TextIndent;
 						if (dictionary.ContainsKey("border-bottom"))
 						{
-							var splited = dictionary["border-bottom"].Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
+							var borderParts = dictionary["border-bottom"].Split(new[] {' '}, StringSplitOptions.RemoveEmptyEntries);
 							// Expects a border-bottom of the form thickness in px followed by a
 							// style name. With fewer than two space-separated parts the indexing
 							// throws, and an unknown style name makes Enum.Parse throw.
-							currentPara.SeparatorThickness = float.Parse(splited[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
-							currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), splited[1], true);
+							currentPara.SeparatorThickness = float.Parse(borderParts[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
+							currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), borderParts[1], true);
 						}
 
 						int fontIndex = fonts.FindIndex(x => x.FamilyName.Equals(style.FontFamily, StringComparison.OrdinalIgnoreCase) &&
@@ -237,13 +237,11 @@ namespace WriterManager
 
 					if (tag.StartsWith("ol", StringComparison.OrdinalIgnoreCase))
 					{
-						var style = new OrderedListStyle();
-						list.Style = style;
+						list.Style = new OrderedListStyle();
 					}
 					else
 					{
-						var style = new UnorderedListStyle();
-						list.Style = style;
+						list.Style = new UnorderedListStyle();
 					}
 					if (tagAttributes.ContainsKey("style"))
 					{
@@ -300,9 +298,9 @@ namespace WriterManager
                         currentPara.TextIndent = style.TextIndent;
 					    if (dictionary.ContainsKey("border-bottom"))
 					    {
-					        var splited = dictionary["border-bottom"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-					        currentPara.SeparatorThickness = float.Parse(splited[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
-					        currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), splited[1], true);
+					        var borderParts = dictionary["border-bottom"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					        currentPara.SeparatorThickness = float.Parse(borderParts[0].Replace("px", ""), NumberStyles.Float, CultureInfo.InvariantCulture);
+					        currentPara.SeparatorStyle = (BorderStyles)Enum.Parse(typeof(BorderStyles), borderParts[1], true);
 					    }
 
                         int fontIndex = fonts.FindIndex(x => x.FamilyName.Equals(style.FontFamily, StringComparison.OrdinalIgnoreCase) &&
@@ -527,18 +525,14 @@ namespace WriterManager
 						int foreColorIndex = currentGlyph.ForeColorIndex;
 						if (dictionary.ContainsKey("color"))
 						{
-							Color textColor = ColorTranslator.FromHtml(dictionary["color"].Trim(new[] {' '}));
-							
-							foreColorIndex = GetColorIndex(textColor);
+							foreColorIndex = GetColorIndex(ColorTranslator.FromHtml(dictionary["color"].Trim(new[] {' '})));
 						}
 
 						// Get background color
 						int backColorIndex = currentGlyph.BackColorIndex;
 						if (dictionary.ContainsKey("background-color"))
 						{
-							Color highlightColor = ColorTranslator.FromHtml(dictionary["background-color"].Trim(new[] {' '}));
-							
-							backColorIndex = GetColorIndex(highlightColor);
+							backColorIndex = GetColorIndex(ColorTranslator.FromHtml(dictionary["background-color"].Trim(new[] {' '})));
 						}
 
 						// Get vertical alignment
@@ -787,8 +781,7 @@ namespace WriterManager
 						TextElementEnumerator myEnumerator = StringInfo.GetTextElementEnumerator(tagContent);
 						while (myEnumerator.MoveNext())
 						{
-							var text = myEnumerator.GetTextElement();
-							newGlyphs.Add(new Glyph(text, currentGlyph));
+							newGlyphs.Add(new Glyph(myEnumerator.GetTextElement(), currentGlyph));
 						}
 
 						glyphs.AddRange(newGlyphs);
