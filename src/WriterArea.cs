@@ -310,8 +310,7 @@ namespace WriterManager {
 			if (string.IsNullOrEmpty(writerData))
 				UpdateParagraphs();
 			else {
-				List<Glyph> g = FromWriterDataToGlyphs(writerData);
-				InsertGlyphs(g);
+				InsertGlyphs(FromWriterDataToGlyphs(writerData));
 			}
 			UpdateSpellCheck();
 
@@ -464,8 +463,7 @@ namespace WriterManager {
 			if (!Multiline && text.Contains("\n"))
 				text = text.Substring(0, text.IndexOf('\n'));
 
-			List<Glyph> glyphs = StringToGlyphs(text);
-			InsertGlyphs(glyphs);
+			InsertGlyphs(StringToGlyphs(text));
 		}
 
 		private void DoubleClickSelect()
