@@ -339,13 +339,13 @@ namespace WriterManager {
 		{
 			// Paragraph indices are taken before and after insertion, so spell check covers every
 			// paragraph the new text spans.
-			int stpi = GetParagraphIndex(SelectionLength > 0 ? SelectionStart : Caret.Index);
+			int startParagraphIndex = GetParagraphIndex(SelectionLength > 0 ? SelectionStart : Caret.Index);
 
 			InsertPlainText(text);
 			SelectNone();
 
-			int edpi = GetParagraphIndex(Caret.Index);
-			UpdateSpellCheck(stpi, edpi);
+			int endParagraphIndex = GetParagraphIndex(Caret.Index);
+			UpdateSpellCheck(startParagraphIndex, endParagraphIndex);
 
 			OnTextChanged(new WriterAreaEventArgs("InsertText"));
 		}
@@ -390,7 +390,7 @@ namespace WriterManager {
 			int rangeStartPi = 0, rangeEndPi = 0; //needed for updating paragraphs after calling SetGlyphs
 			// Holds the count of glyphs removed, not lines. It is raised again when a combining
 			// mark merges with its base, so UpdateParagraphs gets the correct net change.
-			int oldLinesCount = SelectionLength;
+			int removedGlyphsCount = SelectionLength;
 			if (Paragraphs.Count > 0)
 			{
 				rangeStartPi = SelectionLength > 0 ? GetParagraphIndex(SelectionStart) : GetParagraphIndex(Caret.Index);
@@ -398,8 +398,8 @@ namespace WriterManager {
 			}
 			
 			//delete the current selection
-			if (oldLinesCount > 0)
-				Glyphs.RemoveRange(caretIndex, oldLinesCount);
+			if (removedGlyphsCount > 0)
+				Glyphs.RemoveRange(caretIndex, removedGlyphsCount);
 			
 			//combine diacritics with the base character (if any) by modifying the first added glyph
 			if (caretIndex > 0 && Glyphs[caretIndex - 1].TextType != TextType.NewLine) {
@@ -408,7 +408,7 @@ namespace WriterManager {
 				if (glyphs[0].TextType == TextType.Combining && !Glyphs[caretIndex - 1].IsObject) {
 					glyphs[0].Text = Glyphs[caretIndex - 1].Text + glyphs[0].Text;
 					glyphs[0].TextType = TextType.Characters;
-					++oldLinesCount;
+					++removedGlyphsCount;
 					--caretIndex;
 					Glyphs.RemoveAt(caretIndex);
 				} else if (glyphs[0].IsLineOwner && Glyphs[caretIndex - 1].TextType != TextType.NewLine && !Glyphs[caretIndex - 1].IsLineOwner) {
@@ -448,7 +448,7 @@ namespace WriterManager {
 			Caret.Index = caretIndex + glyphs.Count;
 			
 			UpdateGlyphsSizes(caretIndex, caretIndex + glyphs.Count - 1);
-			UpdateParagraphs(rangeStartPi, rangeEndPi, glyphs.Count - oldLinesCount);
+			UpdateParagraphs(rangeStartPi, rangeEndPi, glyphs.Count - removedGlyphsCount);
 		}
 
 		private void InsertPlainText(string text)
