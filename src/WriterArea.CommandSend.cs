@@ -102,8 +102,7 @@ namespace WriterManager
             // coordinates within the parent canvas.
             float x = e.ClipRectangle.X + BoundingBox.Location.X;
             float y = e.ClipRectangle.Y + BoundingBox.Location.Y;
-            var graphics = e.Graphics.Unwrap<System.Drawing.Graphics>();
-            this.Draw(graphics, x, y);
+            this.Draw(e.Graphics.Unwrap<System.Drawing.Graphics>(), x, y);
         }
         #endregion
 
@@ -131,7 +130,7 @@ namespace WriterManager
             // Math Region
             if (IsMathFocusedAndActive())
             {
-                ((RegionBase)((MathGlyph)Glyphs[ObjectFocused]).MathRegion).OnCommandSend(value);
+                ((MathGlyph)Glyphs[ObjectFocused]).MathRegion.OnCommandSend(value);
 
                 // The math glyph may have changed size after the command, so its glyph and owning
                 // paragraph are remeasured. The shift of 0 means no glyphs were added or removed
