@@ -42,10 +42,10 @@ namespace WriterManager {
 		public bool HasChildrenRegions { get; set; }
 
 		public Style Style { get; set; }
-		public int LeftEdgeWithespacesStart { get; set; }
-		public int LeftEdgeWhitepsacesWidth { get; set; }
-		public int RightEdgeWithespacesStart { get; set; }
-		public int RightEdgeWhitepsacesWidth { get; set; }
+		public int LeftEdgeWhitespacesStart { get; set; }
+		public int LeftEdgeWhitespacesWidth { get; set; }
+		public int RightEdgeWhitespacesStart { get; set; }
+		public int RightEdgeWhitespacesWidth { get; set; }
 		public float SpacingLine { get; set; }
 		public float SpacingAfter { get; set; }
 		public float SpacingBefore { get; set; }
@@ -124,7 +124,7 @@ namespace WriterManager {
             LineMetrics line = obj as LineMetrics;
             if (line == null)
                 return false;
-            bool sameOffets = this.Width.Equals(line.Width) && this.Height.Equals(line.Height) &&
+            bool sameOffsets = this.Width.Equals(line.Width) && this.Height.Equals(line.Height) &&
                 this.HeightWithSpacing.Equals(line.HeightWithSpacing) &&
                 this.Indent == line.Indent && 
                 this.TextIndent == line.TextIndent &&
@@ -136,7 +136,7 @@ namespace WriterManager {
                 this.MinWidth.Equals(line.MinWidth);
             // ListAttributes is compared with object.Equals, so two null lists match and otherwise
             // the list node's own Equals decides.
-            return sameOffets && this.Alignment.Equals(line.Alignment)
+            return sameOffsets && this.Alignment.Equals(line.Alignment)
                                 && this.SeparatorStyle.Equals(line.SeparatorStyle)
                                 && this.SeparatorThickness.Equals(line.SeparatorThickness)
                                 && object.Equals(this.ListAttributes, line.ListAttributes)
