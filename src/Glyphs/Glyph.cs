@@ -29,7 +29,7 @@ namespace WriterManager.Glyphs
             // link.
             this.BackColorIndex = 1;
             this.LinkIndex = -1;
-            this.TextType = GetType(text);
+            this.TextType = GetTextType(text);
             this.SpellCheckFailed = false;
             this.Paragraph = new LineMetrics(0);
         }
@@ -325,7 +325,7 @@ namespace WriterManager.Glyphs
         /// Classifies a text; only single-character strings and "[-]" get special types, everything
         /// else is Characters.
         /// </summary>
-        private TextType GetType(string text)
+        private TextType GetTextType(string text)
         {
             if (text.Length == 1)
             {
