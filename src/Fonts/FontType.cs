@@ -77,14 +77,14 @@ namespace WriterManager.Fonts
 
 		public override bool Equals(object obj)
 		{
-			FontType node = obj as FontType;
+			FontType fontType = obj as FontType;
 
-			if (node == null)
+			if (fontType == null)
 				return false;
 
 			// Only the base font is compared, so instances with equal base fonts are equal
 			// regardless of their child fonts; this matches GetHashCode.
-			return object.Equals(this.BaseFont, node.BaseFont);
+			return object.Equals(this.BaseFont, fontType.BaseFont);
 		}
 
 		public override int GetHashCode()
