@@ -112,11 +112,11 @@ namespace WriterManager.Lists
         /// </summary>
         public override bool UseSameSymbols(ListMarkerStyle markerStyle)
         {
-            OrderedListStyle markerStyle2 = markerStyle as OrderedListStyle;
+            OrderedListStyle orderedStyle = markerStyle as OrderedListStyle;
 
-            if (markerStyle2 == null) return false;
-            return this.Type == markerStyle2.Type && this.Separator == markerStyle2.Separator &&
-                this.Prefix == markerStyle2.Prefix && this.Suffix == markerStyle2.Suffix;
+            if (orderedStyle == null) return false;
+            return this.Type == orderedStyle.Type && this.Separator == orderedStyle.Separator &&
+                this.Prefix == orderedStyle.Prefix && this.Suffix == orderedStyle.Suffix;
         }
 
         /// <summary>

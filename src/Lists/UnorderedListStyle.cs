@@ -54,13 +54,13 @@ namespace WriterManager.Lists
         /// <summary>
         /// Symbol only counts when both styles use the Symbol type.
         /// </summary>
-        public override bool UseSameSymbols(ListMarkerStyle marker)
+        public override bool UseSameSymbols(ListMarkerStyle markerStyle)
         {
-            UnorderedListStyle markerStyle = marker as UnorderedListStyle;
+            UnorderedListStyle unorderedStyle = markerStyle as UnorderedListStyle;
 
-            if (markerStyle == null) return false;
-            if (markerStyle.Type != this.Type) return false;
-            else return this.Type != UnorderedListStyleType.Symbol || this.Symbol == markerStyle.Symbol;
+            if (unorderedStyle == null) return false;
+            if (unorderedStyle.Type != this.Type) return false;
+            else return this.Type != UnorderedListStyleType.Symbol || this.Symbol == unorderedStyle.Symbol;
         }
 
         /// <summary>
