@@ -65,70 +65,70 @@ namespace WriterManager.Lists {
 				switch (orderedListItem.StyleType) {
 					case OrderedListStyleType.LowerLatin:
 					case OrderedListStyleType.UpperLatin:
-						int quotient1 = index;
-						int remainder1 = 0;
-						var tempStringBuilder1 = new System.Text.StringBuilder();
+						int latinQuotient = index;
+						int latinRemainder = 0;
+						var latinLetters = new System.Text.StringBuilder();
 						// Bijective base 26 with no zero digit: 1→A, 26→Z, 27→AA, 28→AB. An index
 						// of zero or below skips the loop and yields an empty string.
-						while (quotient1 > 0) {
-							remainder1 = (quotient1 - 1) % 26;
+						while (latinQuotient > 0) {
+							latinRemainder = (latinQuotient - 1) % 26;
 							// The letters are always built in upper case and lowered afterwards
 							// for the Lower style.
-							tempStringBuilder1.Insert(0, (Char)('A' + remainder1));
-							quotient1 = (quotient1 - remainder1) / 26;
+							latinLetters.Insert(0, (Char)('A' + latinRemainder));
+							latinQuotient = (latinQuotient - latinRemainder) / 26;
 						}
-						transliteration = tempStringBuilder1.ToString();
+						transliteration = latinLetters.ToString();
 						if (orderedListItem.StyleType == OrderedListStyleType.LowerLatin) {
 							transliteration = transliteration.ToLowerInvariant();
 						}
 						break;
 					case OrderedListStyleType.LowerGreek:
 					case OrderedListStyleType.UpperGreek:
-						int quotient2 = index;
-						int remainder2 = 0;
-						var tempStringBuilder2 = new System.Text.StringBuilder();
-						while (quotient2 > 0) {
+						int greekQuotient = index;
+						int greekRemainder = 0;
+						var greekLetters = new System.Text.StringBuilder();
+						while (greekQuotient > 0) {
 							// Same bijective scheme over 24 letters, so GreekAlphabet must hold at
 							// least 24 entries.
-							remainder2 = (quotient2 - 1) % 24;
-							tempStringBuilder2.Insert(0, WriterEnvironment.GreekAlphabet[remainder2]);
-							quotient2 = (quotient2 - remainder2) / 24;
+							greekRemainder = (greekQuotient - 1) % 24;
+							greekLetters.Insert(0, WriterEnvironment.GreekAlphabet[greekRemainder]);
+							greekQuotient = (greekQuotient - greekRemainder) / 24;
 						}
-						transliteration = tempStringBuilder2.ToString();
+						transliteration = greekLetters.ToString();
 						if (orderedListItem.StyleType == OrderedListStyleType.LowerGreek) {
 							transliteration = transliteration.ToLowerInvariant();
 						}
 						break;
 					case OrderedListStyleType.LowerRussian:
 					case OrderedListStyleType.UpperRussian:
-						int quotient3 = index;
-						int remainder3 = 0;
-						var tempStringBuilder3 = new System.Text.StringBuilder();
-						while (quotient3 > 0) {
+						int russianQuotient = index;
+						int russianRemainder = 0;
+						var russianLetters = new System.Text.StringBuilder();
+						while (russianQuotient > 0) {
 							// Same scheme over 33 letters, so RussianAlphabet must hold at least
 							// 33 entries.
-							remainder3 = (quotient3 - 1) % 33;
-							tempStringBuilder3.Insert(0, WriterEnvironment.RussianAlphabet[remainder3]);
-							quotient3 = (quotient3 - remainder3) / 33;
+							russianRemainder = (russianQuotient - 1) % 33;
+							russianLetters.Insert(0, WriterEnvironment.RussianAlphabet[russianRemainder]);
+							russianQuotient = (russianQuotient - russianRemainder) / 33;
 						}
-						transliteration = tempStringBuilder3.ToString();
+						transliteration = russianLetters.ToString();
 						if (orderedListItem.StyleType == OrderedListStyleType.LowerRussian) {
 							transliteration = transliteration.ToLowerInvariant();
 						}
 						break;
 					case OrderedListStyleType.LowerRoman:
 					case OrderedListStyleType.UpperRoman:
-						var tempStringBuilder4 = new System.Text.StringBuilder();
+						var romanNumeral = new System.Text.StringBuilder();
 						index = 1 + (index - 1) % 4999;
 						// Greedy subtraction only yields correct numerals if the pairs are ordered
 						// by descending key, for example 1994 → MCMXCIV.
 						foreach (var pair in WriterEnvironment.RomanTransliteration) {
 							while (index >= pair.Key) {
-								tempStringBuilder4.Append(pair.Value);
+								romanNumeral.Append(pair.Value);
 								index -= pair.Key;
 							}
 						}
-						transliteration = tempStringBuilder4.ToString();
+						transliteration = romanNumeral.ToString();
 						if (orderedListItem.StyleType == OrderedListStyleType.LowerRoman) {
 							transliteration = transliteration.ToLowerInvariant();
 						}
