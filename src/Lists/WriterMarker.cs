@@ -367,7 +367,7 @@ namespace WriterManager.Lists
         /// <param name="listMarker">
         /// List marker to be copied.
         /// </param>
-        public UnorderedListMarker(UnorderedListMarker listMarker): base((ListMarker)listMarker)
+        public UnorderedListMarker(UnorderedListMarker listMarker): base(listMarker)
         {
             this.StyleType = listMarker.StyleType;
             this.Symbol = listMarker.Symbol;
