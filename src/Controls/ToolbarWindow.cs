@@ -38,7 +38,7 @@ namespace WriterManager.Controls
 		/// <summary>
 		/// The colour the selection had before the hovered colour cell previewed its own.
 		/// </summary>
-		Color previewed;
+		Color colorBeforePreview;
 
 		public ToolStripEx ToolStrip { get; private set; }
 
@@ -154,10 +154,10 @@ namespace WriterManager.Controls
 				cell.Hover += (s, e) =>
 				{
 					if (area.PreviewMode != PreviewMode.HasPreview)
-						previewed = SelectionColor(isBackground);
+						colorBeforePreview = SelectionColor(isBackground);
 					area.ChangeColor(color, isBackground, true);
 				};
-				cell.Leave += (s, e) => { if (area.PreviewMode == PreviewMode.HasPreview) area.ChangeColor(previewed, isBackground, false); };
+				cell.Leave += (s, e) => { if (area.PreviewMode == PreviewMode.HasPreview) area.ChangeColor(colorBeforePreview, isBackground, false); };
 				cell.Click += (s, e) => area.ChangeColor(color, isBackground, false);
 			}
 			grid.Opening += (s, e) =>
