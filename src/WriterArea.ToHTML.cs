@@ -308,14 +308,14 @@ namespace WriterManager
               // outer span already sets the default.
               if (!f2.FamilyName.Equals(Fonts[0].FamilyName))
               {
-                string beginFont = String.Format("span style=\"font-family: '{0}'\"", System.Web.HttpUtility.HtmlAttributeEncode(f2.FamilyName));
-                endTags.Add(beginFont);
+                string endFontTag = String.Format("span style=\"font-family: '{0}'\"", System.Web.HttpUtility.HtmlAttributeEncode(f2.FamilyName));
+                endTags.Add(endFontTag);
               }
 
               if (!f1.FamilyName.Equals(Fonts[0].FamilyName))
               {
-                string endFont = String.Format("span style=\"font-family: '{0}'\"", System.Web.HttpUtility.HtmlAttributeEncode(f1.FamilyName));
-                beginTags.Add(endFont);
+                string beginFontTag = String.Format("span style=\"font-family: '{0}'\"", System.Web.HttpUtility.HtmlAttributeEncode(f1.FamilyName));
+                beginTags.Add(beginFontTag);
               }
             }
 
@@ -324,14 +324,14 @@ namespace WriterManager
             {
               if (f2.SizeInPoints != Fonts[0].SizeInPoints)
               {
-                string beginSize = String.Format(CultureInfo.InvariantCulture, "span style=\"font-size: {0}pt\"", f2.SizeInPoints);
-                endTags.Add(beginSize);
+                string endSizeTag = String.Format(CultureInfo.InvariantCulture, "span style=\"font-size: {0}pt\"", f2.SizeInPoints);
+                endTags.Add(endSizeTag);
               }
 
               if (f1.SizeInPoints != Fonts[0].SizeInPoints)
               {
-                string endSize = String.Format(CultureInfo.InvariantCulture, "span style=\"font-size: {0}pt\"", f1.SizeInPoints);
-                beginTags.Add(endSize);
+                string beginSizeTag = String.Format(CultureInfo.InvariantCulture, "span style=\"font-size: {0}pt\"", f1.SizeInPoints);
+                beginTags.Add(beginSizeTag);
               }
             }
 
@@ -435,13 +435,13 @@ namespace WriterManager
           {
             if (lastGlyph.ForeColorIndex != 0)
             {
-              string beginColorTag = String.Format("span style=\"color: {0}\"", ColorTranslator.ToHtml(this.Colors[lastGlyph.ForeColorIndex]));
-              endTags.Add(beginColorTag);
+              string endColorTag = String.Format("span style=\"color: {0}\"", ColorTranslator.ToHtml(this.Colors[lastGlyph.ForeColorIndex]));
+              endTags.Add(endColorTag);
             }
             if (glyph.ForeColorIndex != 0)
             {
-              string endColorTag = String.Format("span style=\"color: {0}\"", ColorTranslator.ToHtml(this.Colors[glyph.ForeColorIndex]));
-              beginTags.Add(endColorTag);
+              string beginColorTag = String.Format("span style=\"color: {0}\"", ColorTranslator.ToHtml(this.Colors[glyph.ForeColorIndex]));
+              beginTags.Add(beginColorTag);
             }
           }
 
@@ -449,13 +449,13 @@ namespace WriterManager
           {
             if (lastGlyph.BackColorIndex != 1)
             {
-              string beginColorTag = String.Format("span style=\"background-color: {0}\"", ColorTranslator.ToHtml(this.Colors[lastGlyph.BackColorIndex]));
-              endTags.Add(beginColorTag);
+              string endColorTag = String.Format("span style=\"background-color: {0}\"", ColorTranslator.ToHtml(this.Colors[lastGlyph.BackColorIndex]));
+              endTags.Add(endColorTag);
             }
             if (glyph.BackColorIndex != 1)
             {
-              string endColorTag = String.Format("span style=\"background-color: {0}\"", ColorTranslator.ToHtml(this.Colors[glyph.BackColorIndex]));
-              beginTags.Add(endColorTag);
+              string beginColorTag = String.Format("span style=\"background-color: {0}\"", ColorTranslator.ToHtml(this.Colors[glyph.BackColorIndex]));
+              beginTags.Add(beginColorTag);
             }
           }
 
