@@ -35,14 +35,14 @@ namespace WriterManager
 
       // Baseline glyph with neutral formatting. The first real glyph of each paragraph is compared
       // with it, so only differences from the defaults produce tags.
-      Glyph prevGlyph = new Glyph(String.Empty, 0, 0, 1, this.Alignments, this.Paragraphs[GetParagraphIndex(start)]);
+      Glyph neutralGlyph = new Glyph(String.Empty, 0, 0, 1, this.Alignments, this.Paragraphs[GetParagraphIndex(start)]);
       // The outer span carries the default style. Inner tags therefore describe only departures
       // from it, such as fonts that differ from Fonts[0].
       sb.AppendFormat("<span style=\"{0}\">", defStyle.ToCSS(null));
 
       string divTag = "div";
-      Glyph lastGlyph = prevGlyph.Clone();
-      int imgCounter = 0, oldIndent = 0;
+      Glyph lastGlyph = neutralGlyph.Clone();
+      int imgCounter = 0, openListLevel = 0;
       // Decorations that belong to the default font. When it is not None, runs without decoration
       // must switch it off explicitly.
       Features defaultFontStyle = Fonts[0].FontStyle & Features.TextDecorations;
@@ -148,14 +148,14 @@ namespace WriterManager
           // New list elements are opened only when a list starts or gets deeper. A sibling at the
           // same level reuses the ul or ol left open by the previous paragraph, unless it began a
           // list of its own and that one was closed.
-          if (oldIndent < line.ListAttributes.Level)
+          if (openListLevel < line.ListAttributes.Level)
           {
             // Opens one ul or ol per level between the previous depth and this one. Each level
             // after the first is wrapped in its own li so the nesting stays valid, e.g. going from
             // depth 0 to 2 gives ul, li, ul.
-            for (int indexLists = oldIndent; indexLists < this.Paragraphs[indexParagraph].ListAttributes.Level; indexLists++)
+            for (int indexLists = openListLevel; indexLists < this.Paragraphs[indexParagraph].ListAttributes.Level; indexLists++)
             {
-              if (indexLists > oldIndent)
+              if (indexLists > openListLevel)
               {
                 sb.Append("<li>");
                 tags.Push("li");
@@ -168,28 +168,28 @@ namespace WriterManager
               // indexLists + 1; its parent's children form the list at depth indexLists.
               for (int j = this.Paragraphs[indexParagraph].ListAttributes.Level; j > indexLists + 1; j--)
                 pathNode = pathNode.Parent;
-              ListNode firstManyNode = pathNode.Parent;
+              ListNode listParent = pathNode.Parent;
 
-              int indexWithParagraph1 = -1;
+              int boundChildIndex = -1;
               // The list's style is taken from the first child from that node on that is bound to
               // a paragraph. If there is none, a bare tag is written.
-              for (int i = firstManyNode.Children.IndexOf(pathNode); i < firstManyNode.Children.Count; i++)
+              for (int i = listParent.Children.IndexOf(pathNode); i < listParent.Children.Count; i++)
               {
-                if (firstManyNode.Children[i].ParagraphIndex > -1)
+                if (listParent.Children[i].ParagraphIndex > -1)
                 {
-                  indexWithParagraph1 = i;
+                  boundChildIndex = i;
                   break;
                 }
               }
-              if (indexWithParagraph1 > -1)
+              if (boundChildIndex > -1)
               {
-                string gridStyle = firstManyNode.Children[indexWithParagraph1].Style.Context.ToCSS(externalUse);
-                string gridStyleMark = firstManyNode.Children[indexWithParagraph1].Style.Context.MarkerFontStyle.ToCSS(defStyle);
+                string listStyle = listParent.Children[boundChildIndex].Style.Context.ToCSS(externalUse);
+                string listMarkerStyle = listParent.Children[boundChildIndex].Style.Context.MarkerFontStyle.ToCSS(defStyle);
                 sb.Append("<" + listType);
-                if (!string.IsNullOrEmpty(gridStyle))
-                  sb.AppendFormat(" style=\"{0}\"", gridStyle);
-                if (!string.IsNullOrEmpty(gridStyleMark))
-                  sb.AppendFormat(" data-marker-style=\"{0}\"", gridStyleMark);
+                if (!string.IsNullOrEmpty(listStyle))
+                  sb.AppendFormat(" style=\"{0}\"", listStyle);
+                if (!string.IsNullOrEmpty(listMarkerStyle))
+                  sb.AppendFormat(" data-marker-style=\"{0}\"", listMarkerStyle);
                 sb.Append(">");
               }
               else
@@ -197,7 +197,7 @@ namespace WriterManager
               tags.Push(listType);
             }
 
-            oldIndent = this.Paragraphs[indexParagraph].ListAttributes.Level;
+            openListLevel = this.Paragraphs[indexParagraph].ListAttributes.Level;
           }
           paragraphStyle.Append(line.ListAttributes.Style.ToCSS(false));
           string markerStyle = line.ListAttributes.Style.MarkerFontStyle.ToCSS(line.ListAttributes.Style.Context.MarkerFontStyle);
@@ -226,9 +226,9 @@ namespace WriterManager
         // если нет символов - не стали обрабатывать
 
         // внешние стили и ссылки
-        if (!firstGlyph.IsLineOwner && prevGlyph.LinkIndex != -1 && !onlyTerminator)
+        if (!firstGlyph.IsLineOwner && neutralGlyph.LinkIndex != -1 && !onlyTerminator)
         {
-          string linkTag = String.Format("a href=\"{0}\"", System.Web.HttpUtility.HtmlAttributeEncode(Hyperlinks[prevGlyph.LinkIndex]));
+          string linkTag = String.Format("a href=\"{0}\"", System.Web.HttpUtility.HtmlAttributeEncode(Hyperlinks[neutralGlyph.LinkIndex]));
           sb.AppendFormat("<{0}>", linkTag);
           tags.Push(linkTag);
         }
@@ -266,14 +266,14 @@ namespace WriterManager
           }
 
           // надстрочные символы
-          if (glyph.Subscript != lastGlyph.Subscript && !prevGlyph.Subscript)
+          if (glyph.Subscript != lastGlyph.Subscript && !neutralGlyph.Subscript)
           {
             if (lastGlyph.Subscript)
               endTags.Add("sub");
             else
               beginTags.Add("sub");
           }
-          if (glyph.Superscript != lastGlyph.Superscript && !prevGlyph.Superscript)
+          if (glyph.Superscript != lastGlyph.Superscript && !neutralGlyph.Superscript)
           {
             if (lastGlyph.Superscript)
               endTags.Add("sup");
@@ -282,14 +282,14 @@ namespace WriterManager
           }
 
           // закрывающий тэг для sub/sup
-          if (prevGlyph.Subscript || prevGlyph.Superscript)
+          if (neutralGlyph.Subscript || neutralGlyph.Superscript)
           {
-            bool endStart = !lastGlyph.Subscript && !lastGlyph.Superscript;
-            bool endEnd = !glyph.Subscript && !glyph.Superscript;
+            bool lastOnBaseline = !lastGlyph.Subscript && !lastGlyph.Superscript;
+            bool glyphOnBaseline = !glyph.Subscript && !glyph.Superscript;
 
-            if (endStart != endEnd)
+            if (lastOnBaseline != glyphOnBaseline)
             {
-              if (endEnd)
+              if (glyphOnBaseline)
                 beginTags.Add("span style=\"vertical-align: baseline\"");
               else endTags.Add("span style=\"vertical-align: baseline\"");
             }
@@ -338,40 +338,40 @@ namespace WriterManager
             // основные стили
             if (f1.Bold != f2.Bold) // MainBold
             {
-              string downTag;
+              string boldTag;
               // When the default font is bold, a non-bold run gets a normal-weight span; otherwise
               // a bold run gets strong. Italic below follows the same rule.
               if (this.Fonts[0].Bold)
               {
-                downTag = "span style=\"font-weight: normal\"";
+                boldTag = "span style=\"font-weight: normal\"";
                 if (f1.Bold)
-                  endTags.Add(downTag);
-                else beginTags.Add(downTag);
+                  endTags.Add(boldTag);
+                else beginTags.Add(boldTag);
               }
               else
               {
-                downTag = "strong";
+                boldTag = "strong";
                 if (f2.Bold)
-                  endTags.Add(downTag);
-                else beginTags.Add(downTag);
+                  endTags.Add(boldTag);
+                else beginTags.Add(boldTag);
               }
             }
             if (f1.Italic != f2.Italic) // MainItalic
             {
-              string downTag;
+              string italicTag;
               if (this.Fonts[0].Italic)
               {
-                downTag = "span style=\"font-style: normal\"";
+                italicTag = "span style=\"font-style: normal\"";
                 if (f1.Italic)
-                  endTags.Add(downTag);
-                else beginTags.Add(downTag);
+                  endTags.Add(italicTag);
+                else beginTags.Add(italicTag);
               }
               else
               {
-                downTag = "em";
+                italicTag = "em";
                 if (f2.Italic)
-                  endTags.Add(downTag);
-                else beginTags.Add(downTag);
+                  endTags.Add(italicTag);
+                else beginTags.Add(italicTag);
               }
             }
 
@@ -591,19 +591,19 @@ namespace WriterManager
           string firstTag = tags.Peek().Split(' ')[0];
           // The li stays open when the next paragraph is a deeper list item, so the nested list
           // ends up inside it.
-          if (oldIndent > 0 && firstTag.Equals("li", StringComparison.InvariantCultureIgnoreCase))
+          if (openListLevel > 0 && firstTag.Equals("li", StringComparison.InvariantCultureIgnoreCase))
           { // нужная проверка, когда последний тэг конец абзаца и он часть списка
-            if (indexParagraph < endParagraph && this.Paragraphs[indexParagraph + 1].ListAttributes != null && this.Paragraphs[indexParagraph + 1].ListAttributes.Level > oldIndent)
+            if (indexParagraph < endParagraph && this.Paragraphs[indexParagraph + 1].ListAttributes != null && this.Paragraphs[indexParagraph + 1].ListAttributes.Level > openListLevel)
               break;
           }
-          if (oldIndent > 0 && (firstTag.Equals("ul", StringComparison.InvariantCultureIgnoreCase) || firstTag.Equals("ol", StringComparison.InvariantCultureIgnoreCase)))
+          if (openListLevel > 0 && (firstTag.Equals("ul", StringComparison.InvariantCultureIgnoreCase) || firstTag.Equals("ol", StringComparison.InvariantCultureIgnoreCase)))
           {
             // The ul or ol stays open for a following sibling at the same level in the same list.
             // Otherwise one list level is closed and the tracked depth goes down by one.
-            if (indexParagraph < endParagraph && this.Paragraphs[indexParagraph + 1].ListAttributes != null && this.Paragraphs[indexParagraph + 1].ListAttributes.Level == oldIndent &&
+            if (indexParagraph < endParagraph && this.Paragraphs[indexParagraph + 1].ListAttributes != null && this.Paragraphs[indexParagraph + 1].ListAttributes.Level == openListLevel &&
                 !StartsNewList(this.Paragraphs[indexParagraph + 1].ListAttributes))
               break;
-            else oldIndent--;
+            else openListLevel--;
           }
 
           sb.AppendFormat("</{0}>", firstTag);
@@ -611,7 +611,7 @@ namespace WriterManager
         }
 
         // prepare for next paragraph
-        lastGlyph = prevGlyph.Clone();
+        lastGlyph = neutralGlyph.Clone();
       }
 
       if (this.SerializationContext.Multiline)
