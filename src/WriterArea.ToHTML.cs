@@ -487,9 +487,7 @@ namespace WriterManager
             }
           }
 
-          bool isMathGlyph = glyph is MathGlyph;
-
-          if (isMathGlyph)
+          if (glyph is MathGlyph)
           {
             var mathRegion = ((MathGlyph)glyph).MathRegion;
 
@@ -511,8 +509,8 @@ namespace WriterManager
 
             string commonMathStyle = String.Format(CultureInfo.InvariantCulture,
               "font-family: '{0}'; font-size: {1}pt;{2} color: {3}; background-color: {4}",
-              System.Web.HttpUtility.HtmlAttributeEncode(((RegionBase)mathRegion).Font.FontFamily.Name), ((RegionBase)mathRegion).Font.Size, 
-              mathStyle.ToString(), ColorTranslator.ToHtml(((RegionBase)mathRegion).TextColor), ColorTranslator.ToHtml(mathRegion.BackColor));
+              System.Web.HttpUtility.HtmlAttributeEncode(mathRegion.Font.FontFamily.Name), mathRegion.Font.Size, 
+              mathStyle.ToString(), ColorTranslator.ToHtml(mathRegion.TextColor), ColorTranslator.ToHtml(mathRegion.BackColor));
 
             string sMathAlt = TermsConverter.ToString(TermsConverter.ToStandard(this.SessionProfile, mathRegion.Terms));
 
