@@ -116,9 +116,7 @@ namespace WriterManager
       System.Globalization.TextElementEnumerator charEnum = System.Globalization.StringInfo.GetTextElementEnumerator(text);
       while (charEnum.MoveNext())
       {
-        string glyphText = charEnum.GetTextElement();
-
-        collection.Add(new Glyph(glyphText, this.Caret.Template));
+        collection.Add(new Glyph(charEnum.GetTextElement(), this.Caret.Template));
       }
 
       // A terminator is always appended, so an empty string still yields a one-glyph list.
