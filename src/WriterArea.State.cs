@@ -287,7 +287,7 @@ namespace WriterManager
 	}
 
 	/// <summary>
-	/// The font cache the old font matchers of WriterArea.10.cs read.
+	/// The font cache the old font matchers of WriterArea.FontMatchers.cs read.
 	/// </summary>
 	internal class Painter
 	{
