@@ -120,10 +120,10 @@ namespace WriterManager
 				newParagraphs.Add(this.Paragraphs[k]);
 			}
 			// Wrapped lines are patched in place before Wrap runs. Lines are walked from the end.
-			// Lines of later paragraphs take the change in paragraph count (paragraphCountChange) and the glyph
-			// shift. Lines inside the range are pointed at firstParagraph, so Wrap only looks up
-			// their indices and rebuilds them. The walk stops at the first line at or before
-			// firstParagraph, since earlier lines are untouched.
+			// Lines of later paragraphs take the change in paragraph count (paragraphCountChange)
+			// and the glyph shift. Lines inside the range are pointed at firstParagraph, so Wrap
+			// only looks up their indices and rebuilds them. The walk stops at the first line at or
+			// before firstParagraph, since earlier lines are untouched.
 			if (this.WrapWidth > 0)
 			{
 				// paragraphCountChange is the change in paragraph count. If two old paragraphs became
@@ -246,7 +246,7 @@ namespace WriterManager
 			WriterEnvironment.LogInfo("> UpdateLinesAlignment");
 			// A paragraph's last line is justified only when it is wider than 80% of the area, so
 			// a short closing line keeps natural spacing.
-			int lastLineJustifyWidth = (int)((double)this.InnerSize.Width * 0.8);
+			int lastLineJustifyWidth = (int)(this.InnerSize.Width * 0.8);
 			int y = 0;
 			for (int i = 0; i < this.Lines.Count; i++)
 			{
@@ -293,10 +293,10 @@ namespace WriterManager
 						// The marker sits left of the text by the marker width and the text
 						// margin. Far-aligned markers use the widest sibling marker, so all text
 						// in the list lines up.
-						float x = -0.5f + (float)lineMetrics.X - ((paragraph.ListAttributes.Style.Alignment == MarkerAlignment.Far) ? ((float)paragraph.ListAttributes.Parent.MaxChildWidth) : ((float)paragraph.ListAttributes.Marker.Width)) - (float)WriterEnvironment.PointsToPixels(paragraph.ListAttributes.Style.TextMargin);
+						float x = -0.5f + lineMetrics.X - ((paragraph.ListAttributes.Style.Alignment == MarkerAlignment.Far) ? paragraph.ListAttributes.Parent.MaxChildWidth : paragraph.ListAttributes.Marker.Width) - WriterEnvironment.PointsToPixels(paragraph.ListAttributes.Style.TextMargin);
 						// The marker's first baseline is placed on the line's baseline.
 						int markerY = lineMetrics.Y + lineMetrics.Ascent - (paragraph.ListAttributes.Marker.Lines[0].Ascent + paragraph.ListAttributes.Marker.Padding.Top + paragraph.ListAttributes.Marker.Margin.Top);
-						paragraph.ListAttributes.MarkerLocation = new PointF(x, (float)markerY);
+						paragraph.ListAttributes.MarkerLocation = new PointF(x, markerY);
 					}
 					int glyphX = lineX;
 					// Glyphs start 2 px further left on other systems than on Windows.
@@ -333,11 +333,11 @@ namespace WriterManager
 						{
 							ChildRegionGlyph childRegionGlyph = glyph as ChildRegionGlyph;
 							glyph.X++;
-							glyph.Y += (int)((float)lineMetrics.Ascent - childRegionGlyph.MiddleLine - childRegionGlyph.MiddleToBaseLine) + 1;
+							glyph.Y += (int)(lineMetrics.Ascent - childRegionGlyph.MiddleLine - childRegionGlyph.MiddleToBaseLine) + 1;
 							if (!string.IsNullOrEmpty(childRegionGlyph.ChildID))
 							{
 								// The embedded child region is moved to match its glyph.
-								this.Parent.Children.ReviseByRef(childRegionGlyph.ChildCode, new PointF((float)(glyph.X + 1), (float)glyph.Y), null, null, null);
+								this.Parent.Children.ReviseByRef(childRegionGlyph.ChildCode, new PointF(glyph.X + 1, glyph.Y), null, null, null);
 							}
 						}
 						else if (!(glyph is TableGlyph) && glyph.TextType != TextType.NewLine)
@@ -390,7 +390,7 @@ namespace WriterManager
 			{
 				// Returns the first glyph whose right edge is past x. Points past the end stop at
 				// LastVisibleGlyph.
-				if (x < (float)this.Glyphs[i].VisibleRightBound)
+				if (x < this.Glyphs[i].VisibleRightBound)
 				{
 					break;
 				}
