@@ -1,16 +1,16 @@
 namespace WriterManager {
     public partial class WriterArea : System.IDisposable  {
-        private sealed partial class ContentQuestion {
+        private sealed partial class FontInfoMatcher {
             internal bool MatchesFontInfo(WriterManager.Fonts.WFontInfo x) {
                 // True only when family name (case-insensitive), exact point size and style all
                 // agree; sizes use exact equality, so 10.0 and 10.01 count as different fonts.
-                return x.FamilyName.Equals(this.fontFamily, System.StringComparison.OrdinalIgnoreCase) && x.SizeInPoints == this.fontSize && x.FontStyle == this.styleType;
+                return x.FamilyName.Equals(this.fontFamily, System.StringComparison.OrdinalIgnoreCase) && x.SizeInPoints == this.fontSize && x.FontStyle == this.fontStyle;
             }
         }
 
         private sealed class MathGlyphFontMatcher {
             public WriterManager.Glyphs.MathGlyph glyph;
-            public Painter cache;
+            public FontCache cache;
 
             public MathGlyphFontMatcher() {
             }
@@ -24,7 +24,7 @@ namespace WriterManager {
 
         private sealed class ChildRegionGlyphFontMatcher {
             public WriterManager.Glyphs.ChildRegionGlyph glyph;
-            public Painter cache;
+            public FontCache cache;
 
             public ChildRegionGlyphFontMatcher() {
             }

@@ -132,7 +132,7 @@ namespace WriterManager
 		/// <summary>
 		/// The double-click window is over: the next click is a single click again.
 		/// </summary>
-		private void DoubleCLickElapsed(object sender, ElapsedEventArgs e)
+		private void DoubleClickElapsed(object sender, ElapsedEventArgs e)
 		{
 			DoubleClick.Stop();
 		}
@@ -278,18 +278,18 @@ namespace WriterManager
 
 		#endregion
 
-		private sealed partial class ContentQuestion
+		private sealed partial class FontInfoMatcher
 		{
 			public string fontFamily;
 			public float fontSize;
-			public Features styleType;
+			public Features fontStyle;
 		}
 	}
 
 	/// <summary>
 	/// The font cache the old font matchers of WriterArea.FontMatchers.cs read.
 	/// </summary>
-	internal class Painter
+	internal class FontCache
 	{
 		public List<WFont> fonts = new List<WFont>();
 	}

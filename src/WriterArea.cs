@@ -205,7 +205,7 @@ namespace WriterManager {
 			SelectionLength = 0;
 			DoubleClick = new Timer();
 			DoubleClick.Interval = 300;
-			DoubleClick.Elapsed += DoubleCLickElapsed;
+			DoubleClick.Elapsed += DoubleClickElapsed;
 			KeyboardInput = new Timer();
 			KeyboardInput.Interval = 2000;
 			KeyboardInput.Elapsed += KeyboardInputElapsed;
@@ -388,7 +388,7 @@ namespace WriterManager {
 			// glyphs are removed first.
 			int caretIndex = SelectionLength != 0 ? SelectionStart : Caret.Index; //if selection, the pasted text will replace the selected area
 			int rangeStartPi = 0, rangeEndPi = 0; //needed for updating paragraphs after calling SetGlyphs
-			// Holds the count of glyphs removed, not lines. It is raised again when a combining
+			// The count of glyphs removed. It is raised again when a combining
 			// mark merges with its base, so UpdateParagraphs gets the correct net change.
 			int removedGlyphsCount = SelectionLength;
 			if (Paragraphs.Count > 0)
