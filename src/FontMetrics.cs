@@ -32,13 +32,13 @@ namespace WriterManager
         public int UnderlineLocation { get; private set; }
 
         // Grossura do sublinhado
-        public int UnderlineTickness { get; private set; }
+        public int UnderlineThickness { get; private set; }
 
         // Distância entre a linha de base e o o risco no meio
         public int StrikeoutLocation { get; private set; }
 
         // Grossura do risco no meio
-        public int StrikeoutTickness { get; private set; }
+        public int StrikeoutThickness { get; private set; }
 		
 		// Fator de correção de largura para ajuste de fontes ao estilo do SMath
 		public int WidthCorrection { get; private set; }
@@ -50,7 +50,7 @@ namespace WriterManager
         public int OverlineLocation { get; private set; }
 
         // Grossura da sobrelinha
-        public int OverlineTickness { get; private set; }
+        public int OverlineThickness { get; private set; }
 
         // O nome pedido, mesmo quando o sistema desenha com uma fonte substituta
         public string FamilyName { get { return Font.OriginalFontName ?? Font.FontFamily.Name; } }
@@ -212,13 +212,13 @@ namespace WriterManager
                 // For example, first row 15 with thickness 3 gives 16. If no line is found, the
                 // location is -1 and the thickness is 0.
                 UnderlineLocation = firstUnderline + (underlineThickness / 2);
-                UnderlineTickness = underlineThickness;
+                UnderlineThickness = underlineThickness;
                 StrikeoutLocation = firstStrikeout + (strikeoutThickness / 2);
-                StrikeoutTickness = strikeoutThickness;
+                StrikeoutThickness = strikeoutThickness;
                 // The overline lies along the top of the cell, above capitals and accents, as
                 // thick as the underline
                 OverlineLocation = underlineThickness / 2;
-                OverlineTickness = underlineThickness;
+                OverlineThickness = underlineThickness;
             }
 
             // Correção de largura devido a diferença de métricas entre a fonte usada e a fonte
@@ -244,13 +244,13 @@ namespace WriterManager
 			    CellHeight = CellHeight,
                 CapHeight = CapHeight,
                 UnderlineLocation = UnderlineLocation,
-                UnderlineTickness = UnderlineTickness,
+                UnderlineThickness = UnderlineThickness,
                 StrikeoutLocation = StrikeoutLocation,
-                StrikeoutTickness = StrikeoutTickness,
+                StrikeoutThickness = StrikeoutThickness,
                 WidthCorrection = WidthCorrection,
                 Overline = Overline,
                 OverlineLocation = OverlineLocation,
-                OverlineTickness = OverlineTickness
+                OverlineThickness = OverlineThickness
 			};
 		}
 		#endregion

@@ -21,7 +21,7 @@ namespace WriterManager {
 		public static readonly CommandInfo Bold = new CommandInfo(InputKeys.Control | InputKeys.B) { Description = "Bold" };
 		public static readonly CommandInfo Italic = new CommandInfo(InputKeys.Control | InputKeys.I) { Description = "Italic" };
 		public static readonly CommandInfo Underline = new CommandInfo(InputKeys.Control | InputKeys.U) { Description = "Underline" };
-		public static readonly CommandInfo Striketrough = new CommandInfo(InputKeys.Control | InputKeys.Shift | InputKeys.S) { Description = "Strikethrough" };
+		public static readonly CommandInfo Strikethrough = new CommandInfo(InputKeys.Control | InputKeys.Shift | InputKeys.S) { Description = "Strikethrough" };
 		public static readonly CommandInfo Overline = new CommandInfo(InputKeys.Control | InputKeys.Shift | InputKeys.O) { Description = "Overline" };
 		public static readonly CommandInfo Subscript = new CommandInfo(InputKeys.Control | InputKeys.Oemplus) { Description = "Subscript" };
 		public static readonly CommandInfo Superscript = new CommandInfo(InputKeys.Control | InputKeys.Shift | InputKeys.Oemplus) { Description = "Superscript" };
@@ -45,7 +45,7 @@ namespace WriterManager {
 		public static readonly CommandInfo CopyFormat = new CommandInfo(InputKeys.Control | InputKeys.Shift | InputKeys.C) { Description = "Copy the format", CommandHint = "then select the text to format with the mouse" };
 		public static readonly CommandInfo HyperlinkEdit = new CommandInfo(InputKeys.Control | InputKeys.K) { Description = "Insert or edit a hyperlink" };
 		public static readonly CommandInfo GreekTransliteration = new CommandInfo(InputKeys.Control | InputKeys.G) { Description = "Greek typing", CommandHint = "turns Latin letters into Greek ones and back" };
-		public static readonly CommandInfo ExadecimalConverter = new CommandInfo(InputKeys.Alt | InputKeys.X) { Description = "Character to hexadecimal code and back" };
+		public static readonly CommandInfo HexadecimalConverter = new CommandInfo(InputKeys.Alt | InputKeys.X) { Description = "Character to hexadecimal code and back" };
 		public static readonly CommandInfo DecimalConverter = new CommandInfo(InputKeys.Alt | InputKeys.Shift | InputKeys.X) { Description = "Character to decimal code and back" };
 		public static readonly CommandInfo SpellCheckDialog = new CommandInfo(InputKeys.F7) { Description = "Spelling..." };
 		public static readonly CommandInfo SpellCheckThesaurus = new CommandInfo(InputKeys.Shift | InputKeys.F7) { Description = "Thesaurus..." };

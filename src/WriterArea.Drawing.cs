@@ -288,26 +288,26 @@ namespace WriterManager
 							g.TextRenderingHint = originalTextRenderingHint;
 					}
 					if(fm.Overline)
-						using(var p = new Pen(hover ? Color.Red : Colors[Glyphs[index].ForeColorIndex], fm.OverlineTickness))
+						using(var p = new Pen(hover ? Color.Red : Colors[Glyphs[index].ForeColorIndex], fm.OverlineThickness))
 						{
 							float lineY = Glyphs[index].Y + fm.OverlineLocation;
-							if(fm.OverlineTickness % 2 == 0)
+							if(fm.OverlineThickness % 2 == 0)
 								lineY -= 0.5f;
 							g.DrawLine(p, Glyphs[index].VisibleLeftBound - 0.5f, lineY, Glyphs[index].VisibleRightBound + 0.5f, lineY);
 						}
 					if(fm.Underline)
-					using(var p = new Pen(hover ? Color.Red : Colors[Glyphs[index].ForeColorIndex], fm.UnderlineTickness))
+					using(var p = new Pen(hover ? Color.Red : Colors[Glyphs[index].ForeColorIndex], fm.UnderlineThickness))
 					{
 						float lineY = Glyphs[index].Y + fm.UnderlineLocation;
-						if(fm.UnderlineTickness % 2 == 0)
+						if(fm.UnderlineThickness % 2 == 0)
 							lineY -= 0.5f;
 						g.DrawLine(p, Glyphs[index].VisibleLeftBound - 0.5f, lineY, Glyphs[index].VisibleRightBound + 0.5f, lineY);
 					}
 					if(fm.Strikeout)
-						using(var p = new Pen(hover ? Color.Red : Colors[Glyphs[index].ForeColorIndex], fm.StrikeoutTickness))
+						using(var p = new Pen(hover ? Color.Red : Colors[Glyphs[index].ForeColorIndex], fm.StrikeoutThickness))
 						{
 							float lineY = Glyphs[index].Y + fm.StrikeoutLocation;
-							if(fm.StrikeoutTickness % 2 == 0)
+							if(fm.StrikeoutThickness % 2 == 0)
 								lineY -= 0.5f;
 							g.DrawLine(p, Glyphs[index].VisibleLeftBound - 0.5f, lineY, Glyphs[index].VisibleRightBound + 0.5f, lineY);
 						}

@@ -559,7 +559,7 @@ namespace WriterManager
                 {
                     ChangeFontStyle(Features.Underline);
                 }
-                else if (e.KeyData == KeyboardCommands.Striketrough.InputKeys)
+                else if (e.KeyData == KeyboardCommands.Strikethrough.InputKeys)
                 {
                     ChangeFontStyle(Features.Strikethrough);
                 }
@@ -698,7 +698,7 @@ namespace WriterManager
                 {
                     ToggleDecimal();
                 }
-                else if (e.KeyData == KeyboardCommands.ExadecimalConverter.InputKeys)
+                else if (e.KeyData == KeyboardCommands.HexadecimalConverter.InputKeys)
                 {
                     ToggleHexadecimal();
                 }
@@ -952,8 +952,8 @@ namespace WriterManager
 
             MoveCaretToPoint(x, y);
 
-            // The caret index after the move is kept as caretIndex. The drag check below compares it with
-            // the selection.
+            // The caret index after the move is kept as caretIndex. The drag check below compares
+            // it with the selection.
             int caretIndex = this.Caret.Index;
             // Check to see if marker was selected
             LineMetrics cl = Lines[this.Caret.Line];
@@ -1045,8 +1045,8 @@ namespace WriterManager
 
             // Intialize Object selection
             int previousObjectFocused = this.ObjectFocused;
-            // glyphAtPoint is the glyph under the point and is used to hit-test objects. It may differ from
-            // caretIndex.
+            // glyphAtPoint is the glyph under the point and is used to hit-test objects. It may
+            // differ from caretIndex.
             int glyphAtPoint = GetGlyphFromPoint(x, y);
             // Reset object selection
             int foHandle = -1;

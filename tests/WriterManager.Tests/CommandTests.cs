@@ -48,7 +48,7 @@ namespace WriterManager.Tests
         [InlineData("Bold", "font-weight")]
         [InlineData("Italic", "font-style")]
         [InlineData("Underline", "underline")]
-        [InlineData("Striketrough", "line-through")]
+        [InlineData("Strikethrough", "line-through")]
         [InlineData("Overline", "overline")]
         [InlineData("Subscript", "<sub>")]
         [InlineData("Superscript", "<sup>")]
@@ -155,8 +155,8 @@ namespace WriterManager.Tests
         }
 
         [Theory]
-        [InlineData("ExadecimalConverter", "x3B1", "xα")]
-        [InlineData("ExadecimalConverter", "xα", "x03B1")]
+        [InlineData("HexadecimalConverter", "x3B1", "xα")]
+        [InlineData("HexadecimalConverter", "xα", "x03B1")]
         [InlineData("DecimalConverter", "x65", "xA")]
         [InlineData("DecimalConverter", "xA", "x0065")]
         public void CodeToggles(string command, string text, string expected)
