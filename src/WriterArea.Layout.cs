@@ -380,7 +380,7 @@ namespace WriterManager
 				lineIndex--;
 			}
 			// This adds 1 px to x, matching the 1 px offset used for embedded objects.
-			x -= -1f;
+			x += 1f;
 			if (this.Lines[lineIndex].FirstGlyph == this.Lines[lineIndex].LastGlyph)
 			{
 				return this.Lines[lineIndex].FirstGlyph;
