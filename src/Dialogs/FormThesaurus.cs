@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using NHunspell;
 
@@ -40,11 +41,15 @@ namespace WriterManager.Dialogs
 				if (Meanings.SelectedItem != null)
 					Synonyms.Items.AddRange(((ThesMeaning)Meanings.SelectedItem).Synonyms.ToArray());
 			};
-			Synonyms.SelectedIndexChanged += (s, e) => { if (Synonyms.SelectedItem != null) ReplaceWith.Text = (string)Synonyms.SelectedItem; };
+			// A note in brackets after a synonym, such as "(similar term)", is not part of the word.
+			Synonyms.SelectedIndexChanged += (s, e) => { if (Synonyms.SelectedItem != null) ReplaceWith.Text = Regex.Replace((string)Synonyms.SelectedItem, @"\s*\([^()]*\)$", ""); };
 			ReplaceWith.TextChanged += (s, e) => OkButton.Enabled = ReplaceWith.Text.Length > 0;
-			OkButton.Click += (s, e) => area.InsertText(ReplaceWith.Text);
+			// The spaces around the looked-up word in the selection stay around its replacement.
+			string selection = area.GetSelection();
+			int wordStart = selection.Length - selection.TrimStart().Length;
+			OkButton.Click += (s, e) => area.InsertText(selection.Substring(0, wordStart) + ReplaceWith.Text + selection.Substring(wordStart + selection.Trim().Length));
 
-			LookedUp.Text = area.GetSelection().Trim();
+			LookedUp.Text = selection.Trim();
 			ReplaceWith.Text = LookedUp.Text;
 			OkButton.Enabled = ReplaceWith.Text.Length > 0;
 			// The area's language falls back to the session's, as for the dictionary.

@@ -190,14 +190,15 @@ namespace WriterManager.Tests
         {
             var area = Start();
             area.InsertText("the quick fox");
-            area.Select(4, 9);
+            area.Select(4, 10); // "quick " as a double-click takes it, with the space after
             var form = new FormThesaurus(area);
             form.Show();
 
             Assert.Equal("quick", form.LookedUp.Text);
             Assert.Equal("(adj) fast", ((NHunspell.ThesMeaning)form.Meanings.SelectedItem).Description);
-            Assert.Equal(new[] { "fast", "rapid" }, form.Synonyms.Items.Cast<string>());
+            Assert.Equal(new[] { "fast", "rapid (similar term)" }, form.Synonyms.Items.Cast<string>());
             form.Synonyms.SelectedIndex = 1;
+            Assert.Equal("rapid", form.ReplaceWith.Text);
             form.OkButton.PerformClick();
             Assert.Equal(System.Windows.Forms.DialogResult.OK, form.DialogResult);
             Assert.Equal("the rapid fox", area.PlainText);
